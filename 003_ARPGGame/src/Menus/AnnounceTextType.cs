@@ -1,0 +1,16 @@
+namespace ARPGGame.Menus
+{
+    using TiltedEngine.BitmapText;
+    using TiltedEngine.Misc;
+
+    /// <summary>
+    /// Text styles for announcements, from the largest heading down to system text.
+    /// </summary>
+    public enum AnnounceTextType
+    {
+        Title,
+        SubTitle,
+        Text,
+        SystemText
+    }
+}
