@@ -1,4 +1,3 @@
-using DragonOgg.Audio;
 
 namespace TiltedEngine.Audio
 {

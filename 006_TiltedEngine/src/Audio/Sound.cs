@@ -1,6 +1,4 @@
 using System;
-using DragonOgg.Audio;
-using OpenTK.OpenAL;
 using OpenTK;
 using TiltedEngine;
 

@@ -133,9 +133,9 @@ namespace TiltedEngine.Audio {
 				var info = ogg.getInfo()[0];
 				int sampleSize = 2;
 				var totalTime = ogg.time_total(0);
-				// The buffer is sized from the duration. Example: 2 s of stereo at 44100 Hz is
-				// 352800 + 1 bytes.
-				int totalSize = (int)(totalTime * info.channels * sampleSize * info.rate) + 1;
+				// The buffer is sized from the duration in whole sample frames. Example: 2 s of
+				// stereo at 44100 Hz is 352800 bytes.
+				int totalSize = (int)Math.Round(totalTime * info.rate) * info.channels * sampleSize;
 
 				var data = new byte[totalSize];
 
