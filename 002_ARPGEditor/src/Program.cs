@@ -27,7 +27,7 @@ namespace ARPGEditor
 
 			var settings = new TiltedEditorSettings {
 				GameEvents = new string[] { "LevelLoaded", "Activate Boss", "Boss 75%", "Boss 50%", "Boss 25%" },
-				GameExe = "Hammerwatch.exe",
+				GameExe = "ARPGGame.exe",
 				AssetPath = assetPath,
 				ScriptNodeTypeCollection = typeof (ARPGScriptNodeTypeCollection),
 				InfoTextFunc = CreateInfoText
@@ -146,7 +146,7 @@ namespace ARPGEditor
 		private static int GetParam(BehaviorData param, string name)
 		{
 			SValue value = param.Get(name);
-			if (value.Type != SValueType.Int)
+			if (value.Type != SValueType.Integer)
 				return 0;
 
 			return value.GetInteger();

@@ -447,7 +447,7 @@ namespace ARPGGame {
 							if (split.Length > 1) {
 								playerNum = int.Parse(split[1]);
 							}
-							GameBase.Instance.SetMenu(MenuType.Shop, this.game.game.Players[playerNum], null);
+							GameBase.Instance.SetMenu(MenuType.SHOP, this.game.game.Players[playerNum], null);
 							break;
 						}
 
@@ -606,7 +606,7 @@ namespace ARPGGame {
 				int endX = (int)Math.Min((pos.X + cam.W + 1) / 1f, gridWidth);
 				int endY = (int)Math.Min((pos.Y + cam.H + 1) / 1f, gridHeight);
 
-				this.drawer.Begin(null, BlendMode.Color);
+				this.drawer.Begin(null, BlendMode.AlphaBlend);
 				for (int x = startX; x < endX; x++) {
 					for (int z = startY; z < endY; z++) {
 						char val = Pathfinder.Instance.worldGrid[x, z];
@@ -624,7 +624,7 @@ namespace ARPGGame {
 			Matrix4 ortho2 = Matrix4.CreateTranslation(-cam2.X, -cam2.Y, 0) * Matrix4.Scale(cam2.ScaleFact);
 			GL.LoadMatrix(ref ortho2);
 
-			this.drawer.Begin(null, BlendMode.Color);
+			this.drawer.Begin(null, BlendMode.AlphaBlend);
 			foreach (DebugLine dline in this.debugLines) {
 				this.drawer.DrawLine(dline.Point1, dline.Point2, 1f, dline.Color);
 			}

@@ -20,7 +20,10 @@ namespace ARPGGame
 	/// </summary>
 	static class MasterServerCommunicator
 	{
-		const string masterServer = "http://master.example/hwms/";
+		/// <summary>
+		/// The master server's base address; the Game/MasterServer element of the config replaces it.
+		/// </summary>
+		public static string masterServer = "http://master.example/hwms/";
 		
 		static ConcurrentQueue<Action> responses;
 		

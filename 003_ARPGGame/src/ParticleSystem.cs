@@ -1,12 +1,8 @@
 using System;
 using TiltedEngine.WorldObjects;
-using TiltedEngine.Graphics;
 using OpenTK;
 using TiltedEngine;
-using TiltedEngine.Resources;
 using OpenTK.Graphics;
-using TiltedEngine.MathHelpers;
-using TiltedEngine.WorldObjects.TileEffects;
 
 namespace ARPGGame
 {

@@ -475,7 +475,7 @@ namespace ARPGGame
                 drawer.StartDrawingRTs();
                 if (RenderSettings.Lighting)
                 {
-                    drawer.Begin(null, BlendMode.Add);
+                    drawer.Begin(null, BlendMode.Additive);
                     // Glow is added in the same additive pass as the additive light map, before
                     // the multiply map darkens the scene.
                     drawer.DrawRenderTarget(lightTargetAdd, Color.White, 0);
@@ -488,7 +488,7 @@ namespace ARPGGame
                 }
                 else if (RenderSettings.Glow)
                 {
-                    drawer.Begin(null, BlendMode.Add);
+                    drawer.Begin(null, BlendMode.Additive);
                     drawer.DrawRenderTarget(glowTarget, Color.White, 0);
                     drawer.End();
                 }
@@ -497,7 +497,7 @@ namespace ARPGGame
                 {
                     if (!shaderSupport)
                     {
-                        drawer.Begin(null, BlendMode.Add);
+                        drawer.Begin(null, BlendMode.Additive);
                     }
                     else
                     {
@@ -603,7 +603,7 @@ namespace ARPGGame
             GL.Clear(ClearBufferMask.ColorBufferBit | ClearBufferMask.DepthBufferBit);
 
             // Draw lightmap
-            drawer.Begin(drawLight, BlendMode.Add);
+            drawer.Begin(drawLight, BlendMode.Additive);
             foreach (WorldObject o in objects)
             {
                 if (o.Light == null) continue;
@@ -627,7 +627,7 @@ namespace ARPGGame
             GL.Clear(ClearBufferMask.ColorBufferBit | ClearBufferMask.DepthBufferBit);
 
             // Darkness
-            drawer.Begin(drawLight, BlendMode.Add);
+            drawer.Begin(drawLight, BlendMode.Additive);
             foreach (WorldObject o in objects)
             {
                 if (o.Light == null) continue;

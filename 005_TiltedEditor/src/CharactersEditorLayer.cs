@@ -66,7 +66,7 @@ namespace TiltedEditor
         {
             // Falls back to the visible list box items only when no unfiltered actor list has been
             // stored.
-            return TiltedEditorForm.Instance.unfilteredActors ?? TiltedEditorForm.Instance.actorListBox.Items;
+            return TiltedEditorForm.Instance.unfilteredActors ?? (System.Collections.IEnumerable)TiltedEditorForm.Instance.actorListBox.Items;
         }
 
         public override void OnDraw(Camera cam, WorldNode world, MouseEditorState mouseState, DrawState drawState)
@@ -80,7 +80,7 @@ namespace TiltedEditor
             }
 
             // One batch with alpha blending covers all rings and is closed after the loop.
-            drawer.Begin((Shader)null, BlendMode.Alpha);
+            drawer.Begin((Shader)null, BlendMode.AlphaBlend);
 
             foreach (WorldObject obj in selectedItems)
             {

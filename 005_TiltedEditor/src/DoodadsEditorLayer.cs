@@ -66,7 +66,7 @@ namespace TiltedEditor
         {
             // Prefers the stored unfiltered list so a filter never hides types from selection by
             // name.
-            return TiltedEditorForm.Instance.unfilteredDoodads ?? TiltedEditorForm.Instance.doodadListBox.Items;
+            return TiltedEditorForm.Instance.unfilteredDoodads ?? (System.Collections.IEnumerable)TiltedEditorForm.Instance.doodadListBox.Items;
         }
 
         protected override void DoSave(SObject save, WorldNode world, WorldSaver.SaveFilter filter)

@@ -6,9 +6,8 @@ using TiltedEngine;
 using TiltedEngine.Drawing;
 using TiltedEngine.WorldObjects;
 using TiltedEngine.WorldObjects.WorldObjectProducers;
-using TiltedEngine.WorldObjects.ParallaxBackgrounds;
 using TiltedEngine.WorldObjects.ScriptNodes;
-using TiltedEngine.WorldSaver;
+using static TiltedEngine.WorldSaver;
 using OpenTK;
 
 namespace TiltedEditor

@@ -70,7 +70,7 @@ namespace TiltedEditor
         {
             // While a filter is active the full list is kept in unfilteredItems; falling back to
             // the list box only when no filter has stored one.
-            return TiltedEditorForm.Instance.unfilteredItems ?? TiltedEditorForm.Instance.itemListBox.Items;
+            return TiltedEditorForm.Instance.unfilteredItems ?? (System.Collections.IEnumerable)TiltedEditorForm.Instance.itemListBox.Items;
         }
 
         protected override void DoSave(SObject save, WorldNode world, WorldSaver.SaveFilter filter)

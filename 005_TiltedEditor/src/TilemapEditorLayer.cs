@@ -42,7 +42,7 @@ namespace TiltedEditor
         public override IEnumerable GetSelectableObjects()
         {
             // Prefers the full list when a filter has replaced the list box contents.
-            return TiltedEditorForm.Instance.unfilteredTilemaps ?? TiltedEditorForm.Instance.tilemapListBox.Items;
+            return TiltedEditorForm.Instance.unfilteredTilemaps ?? (System.Collections.IEnumerable)TiltedEditorForm.Instance.tilemapListBox.Items;
         }
 
         public override void SelectObject(object obj)
@@ -320,7 +320,7 @@ namespace TiltedEditor
             save["tilemap"] = tilemapSaveData;
 
             // All tilesets are saved, including ones hidden by the list filter.
-            IEnumerable tilesets = TiltedEditorForm.Instance.unfilteredTilemaps ?? TiltedEditorForm.Instance.tilemapListBox.Items;
+            IEnumerable tilesets = TiltedEditorForm.Instance.unfilteredTilemaps ?? (System.Collections.IEnumerable)TiltedEditorForm.Instance.tilemapListBox.Items;
 
             List<SValue> tileData = new List<SValue>();
             world.ExecuteOnAllChildLeafs((WorldNodeLeaf leaf) =>

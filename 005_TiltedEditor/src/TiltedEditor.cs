@@ -4,7 +4,6 @@ using TiltedEngine;
 using OpenTK;
 using OpenTK.Graphics.OpenGL;
 using System.Drawing;
-using TiltedEngine.Scripting;
 using TiltedEngine.WorldObjects.WorldObjectProducers;
 using TiltedEditor.Layers;
 

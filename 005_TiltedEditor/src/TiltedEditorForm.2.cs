@@ -6,12 +6,18 @@ namespace TiltedEditor
 
     /// <summary>
     /// Pass in which a layer's OnDraw is invoked; the tilemap layer draws only in PreShadows.
+    /// The editor overlays (selection, range rings, script nodes, light markers) draw in PostAll,
+    /// on top of the lit world and under the foreground parallaxes.
     /// </summary>
     public enum DrawState
     {
         PostAll,
         PostShadows,
-        PreShadows
+        PreShadows,
+        Standard = PostAll,
+        BeforeParallaxes = PostAll,
+        Default = PostAll,
+        Self = PostAll
     }
 
     public enum RenderMode

@@ -12,7 +12,6 @@ using TiltedEngine.Audio;
 using TiltedEngine.Drawing;
 using TiltedEngine.WorldObjects;
 using TiltedEngine.WorldObjects.WorldObjectProducers;
-using TiltedEngine.WorldTiles;
 using TiltedEditor.Layers;
 
 namespace TiltedEditor
@@ -468,7 +467,21 @@ namespace TiltedEditor
 				modArg = "m \"" + this.currMod + "\"";
 
 			if (this.currentFile != "")
-				System.Diagnostics.Process.Start(Settings.GameExe, "l \"" + this.currentFile + "\" " + modArg);
+				this.StartGame("l \"" + this.currentFile + "\" " + modArg);
+		}
+
+		/// <summary>
+		/// Starts the game from the editor's folder; under Mono the .exe is run through mono.
+		/// </summary>
+		private void StartGame(string args)
+		{
+			string dir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+			string exe = Path.Combine(dir, Settings.GameExe);
+			bool mono = Type.GetType("Mono.Runtime") != null;
+			var psi = new System.Diagnostics.ProcessStartInfo(mono ? "mono" : exe, mono ? "\"" + exe + "\" " + args : args);
+			psi.WorkingDirectory = dir;
+			psi.UseShellExecute = false;
+			System.Diagnostics.Process.Start(psi);
 		}
 
 		private void rungameAtCamera_Click(object sender, EventArgs e)
@@ -485,7 +498,7 @@ namespace TiltedEditor
 				// Adding 0.5 and casting rounds positive coordinates to the nearest integer: 3.6
 				// becomes 4 and 3.4 becomes 3. The cast truncates toward zero, so -3.6 becomes -3.
 				// The arguments read: l "file" sp XxY, then m "mod" when a mod is set.
-				System.Diagnostics.Process.Start(Settings.GameExe, "l \"" + this.currentFile + "\" sp " +
+				this.StartGame("l \"" + this.currentFile + "\" sp " +
 					(int) (campos.X + 0.5f) + "x" + (int) (campos.Y + 0.5f) + " " + modArg);
 			}
 		}

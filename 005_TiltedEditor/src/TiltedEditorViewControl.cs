@@ -13,9 +13,7 @@ using TiltedEngine.Drawing;
 using TiltedEngine.BitmapText;
 using TiltedEngine.WorldObjects;
 using TiltedEngine.WorldObjects.ScriptNodes;
-using TiltedEngine.WorldObjects.WorldObjectBehaviors;
 using TiltedEngine.WorldObjects.WorldObjectProducers;
-using TiltedEngine.AIBehaviors;
 
 namespace TiltedEditor
 {
@@ -160,6 +158,7 @@ namespace TiltedEditor
 					sc.FillListbox(TiltedEditorForm.Instance.scriptingListBox, nt);
 				}
 			}
+			OnResize(Width, Height);
 		}
 
 		private void MakeOutTargets(int w, int h)
@@ -275,6 +274,11 @@ namespace TiltedEditor
 
 		public void OnResize(int w, int h)
 		{
+			// Resize events come before Load makes the GL state; Load runs this once itself.
+			if (drawer == null)
+			{
+				return;
+			}
 			GL.Enable(EnableCap.Blend);
 
 			// A zero height is raised to 1. This keeps the aspect ratio from dividing by zero and
@@ -616,7 +620,7 @@ namespace TiltedEditor
 					lightTargetAdd.Bind();
 					GL.ClearColor(Color.Black);
 					GL.Clear(ClearBufferMask.ColorBufferBit | ClearBufferMask.DepthBufferBit);
-					drawer.Begin(drawLight, BlendMode.Add);
+					drawer.Begin(drawLight, BlendMode.Additive);
 					foreach (var obj in renderables)
 					{
 						if (obj.Hidden || obj.Light == null)
@@ -646,7 +650,7 @@ namespace TiltedEditor
 					lightTargetMul.Bind();
 					GL.ClearColor(lightingLayer.AmbientColor);
 					GL.Clear(ClearBufferMask.ColorBufferBit | ClearBufferMask.DepthBufferBit);
-					drawer.Begin(drawLight, BlendMode.Add);
+					drawer.Begin(drawLight, BlendMode.Additive);
 					foreach (var obj in renderables)
 					{
 						if (obj.Hidden || obj.Light == null)
@@ -749,13 +753,13 @@ namespace TiltedEditor
 						drawer.StartDrawingRTs();
 						if (!TiltedEditorForm.Instance.hideShadowsToolStripMenuItem.Checked)
 						{
-							drawer.Begin(applyShadow, BlendMode.Blend);
+							drawer.Begin(applyShadow, BlendMode.Multiply);
 							drawer.DrawRenderTarget(shadowTarget, lightingLayer.ShadowColor, 0);
 							drawer.End();
 						}
 						if (TiltedEditorForm.Instance.ambientOcclusionToolStripMenuItem.Checked)
 						{
-							drawer.Begin(null, BlendMode.Blend);
+							drawer.Begin(null, BlendMode.Multiply);
 							drawer.DrawRenderTarget(aoTarget, Color.White, 0);
 							drawer.End();
 						}
@@ -802,11 +806,11 @@ namespace TiltedEditor
 						if (lightingLayer.Rendered)
 						{
 							drawer.StartDrawingRTs();
-							drawer.Begin(null, BlendMode.Add);
+							drawer.Begin(null, BlendMode.Additive);
 							drawer.DrawRenderTarget(lightTargetAdd, Color.White, 0);
 							drawer.DrawRenderTarget(glowTarget, Color.White, 0);
 							drawer.End();
-							drawer.Begin(null, BlendMode.Blend);
+							drawer.Begin(null, BlendMode.Multiply);
 							drawer.DrawRenderTarget(lightTargetMul, Color.White, 0);
 							drawer.End();
 							drawer.StopDrawingRTs();
@@ -815,7 +819,7 @@ namespace TiltedEditor
 						if (TiltedEditorForm.Instance.minimapOverlayToolStripMenuItem.Checked)
 						{
 							drawer.StartDrawingRTs();
-							drawer.Begin(null, BlendMode.Add);
+							drawer.Begin(null, BlendMode.Additive);
 							drawer.DrawRenderTarget(minimapTarget, Color.Gray, 0);
 							drawer.End();
 							drawer.StopDrawingRTs();

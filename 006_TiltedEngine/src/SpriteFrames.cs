@@ -13,7 +13,7 @@ namespace TiltedEngine
         public int TotalTime { get; private set; }
         public int NumFrames { get; private set; }
 
-        public SpriteFrames(Tuple<int, Point, Rectangle>[] frames)
+        public SpriteFrames(params Tuple<int, Point, Rectangle>[] frames)
         {
             this.frames = frames;
             this.NumFrames = frames.Length;

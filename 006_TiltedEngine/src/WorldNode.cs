@@ -67,6 +67,7 @@ namespace TiltedEngine
         }
 
         public abstract void Place(float x, float y, WorldObject obj, bool itemActive);
+        public void Place(float x, float y, WorldObject obj) { Place(x, y, obj, false); }
         public abstract void Ping(RectangleF rect, long timeNow);
         public abstract void Purge(long timeNow, long maxAge);
         protected abstract void Activate();

@@ -200,7 +200,7 @@ namespace TiltedEngine
                         {
                             if (obj.Producer != null)
                             {
-                                if (obj.Category != WorldObjects.WorldActorCategories.None)
+                                if (obj.Category != WorldObjects.ActorCategory.None)
                                 {
                                     SObject o = new SObject();
                                     o["id"] = obj.NodeId;

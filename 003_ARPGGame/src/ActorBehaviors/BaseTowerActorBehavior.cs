@@ -3,9 +3,7 @@ using OpenTK;
 using System.Text;
 using TiltedEngine;
 using TiltedEngine.Audio;
-using TiltedEngine.MathHelpers;
 using TiltedEngine.Networking;
-using TiltedEngine.Physics;
 using TiltedEngine.WorldObjects;
 using TiltedEngine.WorldObjects.WorldObjectProducers;
 

@@ -251,7 +251,7 @@ namespace ARPGGame.ActorBehaviors
                 // cross zero. With ms above 250 it fires every frame.
                 if ((wwDurTimer % 250) - ms <= 0)
                 {
-                    Random rand = EnemyHiveMind.Random;
+                    var rand = EnemyHiveMind.Random;
 
                     WorldNode world = EnemyHiveMind.Instance.BaseWorld.GetContainerAtDepth(actor.Position.X, actor.Position.Y, 0);
                     for (int i = 0; i < 7; ++i)
@@ -280,7 +280,7 @@ namespace ARPGGame.ActorBehaviors
                         // walls block it.
                         if (collision.HitBody == obj.PhysicsBody)
                         {
-                            obj.Hit(actor, wwDmg);
+                            obj.Hit(actor, wwDmg, null);
                         }
                     });
                 }
@@ -296,16 +296,16 @@ namespace ARPGGame.ActorBehaviors
 
                 // Only the host starts abilities. Clients start them through NetWhirlwind and
                 // NetStrike when the message arrives.
-                if (wwTimer <= 0 && !Networking.Network.IsClient)
+                if (wwTimer <= 0 && !TiltedEngine.Networking.Network.IsClient)
                 {
                     wwDurTimer = wwDur;
                     // The trailing 1 or 2 picks the whirlwind or the strike on the receiving side.
-                    Networking.Network.SendToAll("BossKnightAbility", actor.NodeId, actor.Position, 1);
+                    TiltedEngine.Networking.Network.SendToAll("BossKnightAbility", actor.NodeId, actor.Position, 1);
                 }
-                else if (strikeTimer <= 0 && !Networking.Network.IsClient)
+                else if (strikeTimer <= 0 && !TiltedEngine.Networking.Network.IsClient)
                 {
                     strikeDurTimer = strikeDur;
-                    Networking.Network.SendToAll("BossKnightAbility", actor.NodeId, actor.Position, 2);
+                    TiltedEngine.Networking.Network.SendToAll("BossKnightAbility", actor.NodeId, actor.Position, 2);
                 }
                 else if (!actor.Attacking)
                 {
@@ -452,7 +452,7 @@ namespace ARPGGame.ActorBehaviors
             var collision = PhysicsSystem.RayCastTo(actor.Position.X, actor.Position.Y, target.Position.X, target.Position.Y);
             if (collision.HitBody == target.PhysicsBody)
             {
-                target.Hit(actor, (int)(dmg * EnemyHiveMind.Instance.EnemyDamageMultiplier));
+                target.Hit(actor, (int)(dmg * EnemyHiveMind.Instance.EnemyDamageMultiplier), null);
             }
         }
 

@@ -70,7 +70,7 @@ namespace ARPGGame.ActorBehaviors
             
             // Each ability is optional; a missing block leaves its key field null, which disables
             // that ability in DoUpdate.
-            if (obj.Get("blink").Type == SValueType.OBJECT)
+            if (obj.Get("blink").Type == SValueType.Object)
             {
                 SObject blink = obj.Get("blink").GetObject();
                 blinkEffect = resBank.GetSprite(blink.Get("effect").GetString());
@@ -80,7 +80,7 @@ namespace ARPGGame.ActorBehaviors
                 blinkCountdown = blinkTimer;
             }
 
-            if (obj.Get("nova").Type == SValueType.OBJECT)
+            if (obj.Get("nova").Type == SValueType.Object)
             {
                 SObject nova = obj.Get("nova").GetObject();
                 novaProjectile = resBank.GetProjectile(nova.Get("projectile").GetString());
@@ -89,7 +89,7 @@ namespace ARPGGame.ActorBehaviors
                 novaCountdown = novaTimer;
             }
 
-            if (obj.Get("summon").Type == SValueType.OBJECT)
+            if (obj.Get("summon").Type == SValueType.Object)
             {
                 SObject summon = obj.Get("summon").GetObject();
                 summonActor = resBank.GetActor(summon.Get("actor").GetString());
@@ -98,7 +98,7 @@ namespace ARPGGame.ActorBehaviors
                 summonTimer = summon.Get("timer").GetInteger();
                 summonCountdown = summonTimer;
             }
-            if (obj.Get("seeker").Type == SValueType.OBJECT)
+            if (obj.Get("seeker").Type == SValueType.Object)
             {
                 SObject seeker = obj.Get("seeker").GetObject();
                 seekerProjectile = resBank.GetProjectile(seeker.Get("projectile").GetString());
@@ -114,7 +114,7 @@ namespace ARPGGame.ActorBehaviors
                 seekingProjectiles = new List<LichSeekerAttack>();
             }
 
-            if (obj.Get("healing").Type == SValueType.OBJECT)
+            if (obj.Get("healing").Type == SValueType.Object)
             {
                 SObject healing = obj.Get("healing").GetObject();
                 healingParticle = resBank.GetSprite(healing.Get("particle").GetString());

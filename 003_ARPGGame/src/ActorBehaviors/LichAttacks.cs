@@ -1,5 +1,4 @@
 using TiltedEngine.WorldObjects;
-using TiltedEngine.VectorMath;
 using TiltedEngine.WorldObjects.WorldObjectProducers;
 using TiltedEngine;
 using Color = System.Drawing.Color;

@@ -2,7 +2,6 @@ using OpenTK;
 using System;
 using System.Collections.Generic;
 using TiltedEngine;
-using TiltedEngine.MathHelpers;
 using TiltedEngine.WorldObjects;
 using TiltedEngine.WorldObjects.WorldObjectProducers;
 
@@ -184,7 +183,7 @@ namespace ARPGGame.ActorBehaviors
             // only hit if nothing blocks the line to the target
             if (PhysicsSystem.RayCastTo(actor.Position.X, actor.Position.Y, target.Position.X, target.Position.Y).HitBody == target.PhysicsBody)
             {
-                target.Hit(actor, (int)(dmg * EnemyHiveMind.Instance.EnemyDamageMultiplier));
+                target.Hit(actor, (int)(dmg * EnemyHiveMind.Instance.EnemyDamageMultiplier), null);
             }
         }
     }

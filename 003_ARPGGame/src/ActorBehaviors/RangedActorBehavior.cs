@@ -1,7 +1,6 @@
 using OpenTK;
 using System;
 using TiltedEngine;
-using TiltedEngine.MathHelpers;
 using TiltedEngine.WorldObjects;
 using TiltedEngine.WorldObjects.WorldObjectProducers;
 
@@ -31,7 +30,7 @@ namespace ARPGGame.ActorBehaviors
 
             // Without num-projectiles there is a single projectile aimed straight at the target,
             // and projSpan stays zero.
-            if (obj.Get("num-projectiles").Type != TiltedEngine.SValueType.Nil)
+            if (obj.Get("num-projectiles").Type != TiltedEngine.SValueType.Null)
             {
                 this.numProjs = obj.Get("num-projectiles").GetInteger();
                 // projectile-span is given in degrees and stored in radians.

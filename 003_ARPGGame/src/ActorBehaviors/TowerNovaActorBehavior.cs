@@ -4,9 +4,7 @@ using System;
 using System.Collections.Generic;
 using TiltedEngine;
 using TiltedEngine.Audio;
-using TiltedEngine.MathHelpers;
 using TiltedEngine.Networking;
-using TiltedEngine.Physics;
 using TiltedEngine.WorldObjects;
 using TiltedEngine.WorldObjects.WorldObjectProducers;
 

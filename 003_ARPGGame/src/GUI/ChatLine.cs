@@ -1,7 +1,5 @@
 using TiltedEngine;
 using TiltedEngine.BitmapText;
-using TiltedEngine.Misc;
-using TiltedEngine.Filters;
 using OpenTK.Graphics;
 
 namespace ARPGGame.GUI

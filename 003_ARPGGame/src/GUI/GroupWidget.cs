@@ -1,4 +1,3 @@
-using TiltedEngine.GUI;
 using System.Xml.Linq;
 
 
@@ -30,8 +29,8 @@ namespace ARPGGame.GUI
 		{
 			// Width and height are read with no defaults, so a group element is expected to give
 			// both.
-			int width = GetAttributeInt(c, ele, "width");
-			int height = GetAttributeInt(c, ele, "height");
+			int width = GetAttributeInt(c, ele, "width", 0);
+			int height = GetAttributeInt(c, ele, "height", 0);
 
 			var widget = new GroupWidget(width, height);
 			base.Finalize(c, widget, ele);

@@ -5,9 +5,7 @@ using System.Linq;
 using System.Xml.Linq;
 using ARPGGame.Menus;
 using TiltedEngine;
-using TiltedEngine.Graphics;
 using OpenTK;
-using TiltedEngine.Input;
 
 namespace ARPGGame.GUI
 {

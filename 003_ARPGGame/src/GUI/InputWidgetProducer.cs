@@ -11,7 +11,7 @@ namespace ARPGGame.GUI
         {
             // An unknown font makes the widget fail to load instead of producing a widget that
             // cannot draw.
-            var font = res.GetFont(GetAttributeString(c, child, "font"));
+            var font = res.GetFont(GetAttributeString(c, child, "font", null));
             if (font == null)
             {
                 return null;
@@ -24,7 +24,7 @@ namespace ARPGGame.GUI
 
             // The "text_change" attribute names a menu function. GetFunction may return null, and
             // InputWidget checks for null before calling it.
-            var wid = new InputWidget(font, width, c.GUILoader.Menu.GetFunction(GetAttributeString(c, child, "text_change")),
+            var wid = new InputWidget(font, width, c.GUILoader.Menu.GetFunction(GetAttributeString(c, child, "text_change", null)),
                 maxChars);
             Finalize(c, wid, child);
             return wid;

@@ -108,14 +108,14 @@ namespace ARPGGame.GUI
 
 		public override Widget Produce(WidgetLoadingContext c, ResourceBank res, XElement ele)
 		{
-			Sprite s = this.GetAttributeSprite(c, res, ele, "image");
+			Sprite s = this.GetAttributeSprite(c, res, ele, "image", null);
 			// A slider without an image is not created.
 			if (s == null)
 				return null;
 
 			int padding = this.GetAttributeInt(c, ele, "padding", 0);
 
-			Action<Widget> valueChanged = c.GUILoader.Menu.GetFunction(this.GetAttributeString(c, ele, "value"));
+			Action<Widget> valueChanged = c.GUILoader.Menu.GetFunction(this.GetAttributeString(c, ele, "value", null));
 
 			SliderWidget b = new SliderWidget(s, padding, valueChanged);
 			this.Finalize(c, b, ele);

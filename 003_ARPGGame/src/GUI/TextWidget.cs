@@ -1,5 +1,4 @@
 using TiltedEngine.BitmapText;
-using TiltedEngine.GUI;
 using System.Xml.Linq;
 
 namespace ARPGGame.GUI
@@ -57,7 +56,7 @@ namespace ARPGGame.GUI
 
 		public override Widget Produce(WidgetLoadingContext c, TiltedEngine.ResourceBank res, XElement child)
 		{
-			var font = res.GetFont(GetAttributeString(c, child, "font"));
+			var font = res.GetFont(GetAttributeString(c, child, "font", null));
 			if (font == null)
 				return null;
 

@@ -1,7 +1,6 @@
 namespace ARPGGame.Menus
 {
     using TiltedEngine.BitmapText;
-    using TiltedEngine.Misc;
 
     /// <summary>
     /// Text styles for announcements, from the largest heading down to system text.

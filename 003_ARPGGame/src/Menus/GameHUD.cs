@@ -613,7 +613,7 @@ namespace ARPGGame.Menus
 
         public override Widget Produce(WidgetLoadingContext c, ResourceBank res, System.Xml.Linq.XElement ele)
         {
-            Sprite sprite = GetAttributeSprite(c, res, ele, "image");
+            Sprite sprite = GetAttributeSprite(c, res, ele, "image", null);
             // Returning null when the image attribute gives no sprite means no widget is made for
             // that element.
             if (sprite == null) return null;

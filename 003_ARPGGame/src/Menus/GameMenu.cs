@@ -3,7 +3,7 @@ namespace ARPGGame.Menus
     using System;
     using System.Collections.Generic;
     using System.Drawing;
-    using ARPGGame.GUI;
+    using global::ARPGGame.GUI;
     using OpenTK;
     using TiltedEngine;
 

@@ -5,8 +5,6 @@ using ARPGGame.GUI;
 using OpenTK;
 using TiltedEngine;
 using TiltedEngine.BitmapText;
-using TiltedEngine.GUI;
-using TiltedEngine.GUI.Widgets;
 using System.Xml.Linq;
 
 namespace ARPGGame.Menus
@@ -132,7 +130,7 @@ namespace ARPGGame.Menus
 
 		public override GUI.Widget Produce(GUI.WidgetLoadingContext c, TiltedEngine.ResourceBank res, System.Xml.Linq.XElement ele)
 		{
-			var sprite = base.GetAttributeSprite(c, res, ele, "image");
+			var sprite = base.GetAttributeSprite(c, res, ele, "image", null);
 			if (sprite == null)
 				return null;
 

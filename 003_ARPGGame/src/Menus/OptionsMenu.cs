@@ -16,7 +16,6 @@ using ARPGGame.GUI;
 
 using TiltedEngine;
 using TiltedEngine.Audio;
-using TiltedEngine.Mathematics;
 using TiltedEngine.Networking;
 
 namespace ARPGGame.Menus
@@ -321,6 +320,7 @@ namespace ARPGGame.Menus
             XElement gameElem = new XElement("Game");
                 gameElem.Add(new XElement("HideCursor", ARPGGame.Instance.HideCursor));
                 gameElem.Add(new XElement("MinimapOpacity", GameBase.Instance.WorldDrawer.MinimapOpacity));
+                gameElem.Add(new XElement("MasterServer", MasterServerCommunicator.masterServer));
 
                 gameElem.Add(new XElement("PickupTexts", rSettings.PickupTexts));
                 gameElem.Add(new XElement("DamageTexts", rSettings.DamageTexts));

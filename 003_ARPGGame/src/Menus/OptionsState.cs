@@ -5,9 +5,6 @@ using OpenTK.Graphics;
 using OpenTK.Input;
 using TiltedEngine;
 using TiltedEngine.BitmapText;
-using TiltedEngine.Filters;
-using TiltedEngine.Misc;
-using Rectangle = TiltedEngine.Rectangle;
 
 namespace ARPGGame.Menus
 {

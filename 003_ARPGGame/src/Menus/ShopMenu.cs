@@ -11,8 +11,6 @@ using TiltedEngine.Networking;
 using ARPGGame.WorldItemBehaviors;
 using ARPGGame.ActorBehaviors;
 using ARPGGame.ActorBehaviors.Players;
-using ARPGGame.WorldObjectProducers.ItemProducers;
-using ARPGGame.Data;
 using TiltedEngine.WorldObjects;
 
 namespace ARPGGame.Menus {

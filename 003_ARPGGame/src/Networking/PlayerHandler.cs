@@ -10,7 +10,6 @@ using ARPGGame.ActorBehaviors.Players.Warlock;
 using ARPGGame.ActorBehaviors.Players.Ranger;
 using ARPGGame.ActorBehaviors.Players.Wizard;
 using ARPGGame.ActorBehaviors.Players.Knight;
-using ARPGGame.WorldObjectProducers;
 
 namespace ARPGGame.Networking
 {

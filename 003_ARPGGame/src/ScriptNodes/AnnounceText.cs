@@ -1,6 +1,6 @@
 namespace ARPGGame.ScriptNodes
 {
-	using ARPGGame.Menus;
+	using global::ARPGGame.Menus;
 	using System;
 	using System.Text;
 	using TiltedEngine;

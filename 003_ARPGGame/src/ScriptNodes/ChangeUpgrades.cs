@@ -6,11 +6,8 @@ using System.Drawing;
 using System.Linq;
 using System.Text;
 using TiltedEngine;
-using TiltedEngine.Animation;
 using TiltedEngine.Audio;
-using TiltedEngine.MathHelpers;
 using TiltedEngine.Networking;
-using TiltedEngine.Physics;
 using TiltedEngine.WorldObjects;
 using TiltedEngine.WorldObjects.ScriptNodes;
 

@@ -5,7 +5,6 @@ using FarseerPhysics.Dynamics;
 using FarseerPhysics.Dynamics.Contacts;
 using OpenTK;
 using ARPGGame.ActorBehaviors;
-using ARPGGame.ActorBehaviors.CustomGroups;
 using ARPGGame.ActorBehaviors.HitEffects;
 using TiltedEngine;
 using TiltedEngine.WorldObjects;

@@ -8,7 +8,6 @@ using System.Drawing;
 using TiltedEngine.WorldObjects;
 using TiltedEngine;
 using ARPGGame;
-using TiltedEngine.WorldObjects.WorldItems;
 using TiltedEngine.WorldObjects.WorldItemBehaviors;
 using TiltedEngine.WorldObjects.WorldObjectProducers;
 
@@ -145,7 +144,7 @@ namespace ARPGGame.WorldItemBehaviors
                                         // splash 4 and dist 3, (1 - 0.75) * 40 gives 10.
                                         float dimScale = dist / splash;
 
-                                        if (passive.Hit((WorldObject)owner ?? worldItem, Math.Max(1, (int)((1 - dimScale) * dmg))))
+                                        if (passive.Hit((WorldObject)owner ?? worldItem, Math.Max(1, (int)((1 - dimScale) * dmg)), null))
                                         {
                                             if (actor && owner != null)
                                             {

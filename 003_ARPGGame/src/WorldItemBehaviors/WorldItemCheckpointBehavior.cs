@@ -1,10 +1,8 @@
 using System.Text;
 using TiltedEngine.WorldObjects;
 using TiltedEngine.WorldObjects.WorldItemBehaviors;
-using ARPGGame.Characters;
 using OpenTK;
 using TiltedEngine;
-using ARPGGame.Inventory;
 using ARPGGame.Menus;
 using TiltedEngine.Networking;
 using TiltedEngine.Audio;

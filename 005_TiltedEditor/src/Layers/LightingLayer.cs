@@ -7,7 +7,6 @@ using TiltedEngine;
 using TiltedEngine.WorldObjects;
 using OpenTK;
 using TiltedEngine.WorldObjects.WorldObjectProducers;
-using TiltedEngine.WorldObjects.WorldObjectReferences;
 
 namespace TiltedEditor.Layers
 {
@@ -333,7 +332,7 @@ namespace TiltedEditor.Layers
             }
         }
 
-        public override void OnDraw(Camera cam, WorldNode world, TiltedEditor.MouseEditorState mouseState, TiltedEditor.EditorLayer.DrawState drawState)
+        public override void OnDraw(Camera cam, WorldNode world, TiltedEditor.MouseEditorState mouseState, TiltedEditor.DrawState drawState)
         {
             switch (drawState)
             {
@@ -351,7 +350,7 @@ namespace TiltedEditor.Layers
                             }
                         });
 
-                        drawer.Begin(null, TiltedEngine.Drawing.BlendMode.Blend);
+                        drawer.Begin(null, TiltedEngine.Drawing.BlendMode.AlphaBlend);
                         if (Active)
                         {
                             foreach (var itm in items)
@@ -382,7 +381,7 @@ namespace TiltedEditor.Layers
 
                         drawer.End();
 
-                        drawer.Begin(null, TiltedEngine.Drawing.BlendMode.Blend);
+                        drawer.Begin(null, TiltedEngine.Drawing.BlendMode.AlphaBlend);
                         // A rubber-band box is drawn from the press point while dragging on empty
                         // space; moving is set while selected items are being dragged.
                         if (mouseState.LeftDown && Active && !moving)

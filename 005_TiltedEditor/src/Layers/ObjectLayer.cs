@@ -7,7 +7,7 @@ using TiltedEngine;
 using TiltedEngine.Drawing;
 using TiltedEngine.WorldObjects;
 using TiltedEngine.WorldObjects.WorldObjectProducers;
-using TiltedEngine.WorldSaver;
+using static TiltedEngine.WorldSaver;
 using TiltedEngine.WorldObjects.ScriptNodes;
 using TiltedEditor.Layers;
 
@@ -139,7 +139,7 @@ namespace TiltedEditor.Layers
 				return;
 			}
 
-			drawer.Begin(null, BlendMode.Alpha);
+			drawer.Begin(null, BlendMode.AlphaBlend);
 
 			foreach(var i in selectedItems)
 			{
@@ -154,7 +154,7 @@ namespace TiltedEditor.Layers
 
 			drawer.End();
 
-			drawer.Begin(null, BlendMode.ColoredNoAlpha);
+			drawer.Begin(null, BlendMode.AlphaBlend);
 
 			foreach(var i in selectedItems)
 			{
@@ -171,7 +171,7 @@ namespace TiltedEditor.Layers
 
 			drawer.End();
 
-			drawer.Begin(null, BlendMode.ColoredNoAlpha);
+			drawer.Begin(null, BlendMode.AlphaBlend);
 
 			// Rubber-band box from the press point to the cursor, shown only while no move has
 			// started.

@@ -19,15 +19,8 @@ using FarseerPhysics;
 
 using TiltedEngine;
 using TiltedEngine.Drawing;
-using TiltedEngine.WorldCollisions;
-using TiltedEngine.GameObjects;
-using TiltedEngine.WorldObjects.WorldEffectProducers;
-using TiltedEngine.WorldObjects.WorldParticleProducers;
 using TiltedEngine.WorldObjects;
 using TiltedEngine.WorldObjects.WorldObjectProducers;
-using TiltedEngine.WorldObjects.WorldParticleEffects.WorldParticleEffectProducers;
-using TiltedEngine.WorldObjects.WorldParticleEffects.WorldParticleEmitterProducers;
-using TiltedEngine.WorldObjects.WorldParticleEffects;
 using TiltedEngine.WorldObjects.ScriptNodes;
 #endregion
 
@@ -166,7 +159,7 @@ namespace TiltedEditor.Layers
             {
                 if (item.Hidden) continue;
 
-                Vector2 pos = item.Position - item.Size;
+                Vector2 pos = item.Position - new Vector2(item.Size.X, item.Size.Y);
 
                 Texture2D tex = item.Sprite.Texture;
                 drawer.DrawSprite(tex, new RectangleF(pos.X, pos.Y, item.Sprite.Frame.Width * item.Sprite.Scale, item.Sprite.Frame.Height * item.Sprite.Scale),
@@ -327,12 +320,12 @@ namespace TiltedEditor.Layers
 
             // Selected sprites are drawn again in gray with additive blending, which lightens them
             // as a highlight.
-            drawer.Begin(null, BlendMode.Add);
+            drawer.Begin(null, BlendMode.Additive);
 
 
             foreach (WorldObject item in selectedItems)
             {
-                Vector2 pos = item.Position - item.Size;
+                Vector2 pos = item.Position - new Vector2(item.Size.X, item.Size.Y);
 
                 Texture2D tex = item.Sprite.Texture;
                 drawer.DrawSprite(tex, new RectangleF(pos.X, pos.Y, item.Sprite.Frame.Width * item.Sprite.Scale, item.Sprite.Frame.Height * item.Sprite.Scale),
@@ -379,7 +372,7 @@ namespace TiltedEditor.Layers
 
                 Texture2D tex = item.Sprite.Texture;
 
-                Vector2 pos = item.Position - item.Size;
+                Vector2 pos = item.Position - new Vector2(item.Size.X, item.Size.Y);
 
                 drawer.DrawSprite(tex, new RectangleF(pos.X, pos.Y, item.Sprite.Frame.Width * item.Sprite.Scale, item.Sprite.Frame.Height * item.Sprite.Scale),
                     new Rectangle(item.Sprite.Frame.X, item.Sprite.Frame.Y,
@@ -994,6 +987,19 @@ namespace TiltedEditor.Layers
         public override bool CheckIsValidItem(WorldObject obj)
         {
             return obj is BaseScriptNode;
+        }
+
+        public override IWorldItemProducer GetItemProducer(string name)
+        {
+            foreach (IWorldItemProducer type in TiltedEditorForm.Instance.scriptingListBox.Items)
+            {
+                if (type.Name == name)
+                {
+                    return type;
+                }
+            }
+
+            return null;
         }
 
         public void FillListbox(ListBox listBox, ScriptNodeTypeCollection nodeTypes)

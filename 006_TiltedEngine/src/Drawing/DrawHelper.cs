@@ -11,7 +11,7 @@ namespace TiltedEngine.Drawing
         /// Tiles every parallax layer between minLayer and maxLayer across the camera view. It
         /// draws nothing when the camera returns no layer list.
         /// </summary>
-        public static void DrawParallaxLayers(Drawer drawer, Camera cam, int minLayer, int maxLayer)
+        public static void DrawParallaxLayers(Drawer drawer, Camera cam, int minLayer, int maxLayer = int.MaxValue)
         {
             List<ParallaxLayer> layers = cam.GetParallaxLayers(minLayer, maxLayer);
             if(layers == null)

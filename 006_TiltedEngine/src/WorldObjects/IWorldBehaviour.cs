@@ -35,7 +35,8 @@ namespace TiltedEngine.WorldObjects
     {
         Hit,
         Destroyed,
-        StateChanged
+        StateChanged,
+        DestroyEvent = Destroyed
     }
 
     /// <summary>
@@ -46,7 +47,9 @@ namespace TiltedEngine.WorldObjects
         Player,
         Enemy,
         Allied,
-        Neutral
+        Neutral,
+        None,
+        Ally = Allied
     }
 
     /// <summary>

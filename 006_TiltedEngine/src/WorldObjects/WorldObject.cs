@@ -2,18 +2,11 @@ using System;
 using System.Collections.Generic;
 using OpenTK;
 using System.Drawing;
-using TiltedEngine.Core;
 using TiltedEngine.WorldObjects.WorldObjectProducers;
 using FarseerPhysics.Dynamics;
 
 namespace TiltedEngine.WorldObjects
 {
-    public enum WorldObjectEvent
-    {
-        Hit,
-        Destroyed
-    }
-
     public abstract class WorldObject
     {
         public bool Hidden = false;
@@ -157,7 +150,7 @@ namespace TiltedEngine.WorldObjects
         /// A client reports a player's hit on a doodad to the host, but only when some Hit listener
         /// exists on the doodad. OnHit runs either way.
         /// </summary>
-        public bool Hit(WorldObject attacker, int dmg, Object hitEffect)
+        public bool Hit(WorldObject attacker, int dmg, Object hitEffect = null)
         {
             if (FireEvent(WorldObjectEvent.Hit))
             {

@@ -1,6 +1,6 @@
 namespace ARPGGame.ActorBehaviors.HitEffects
 {
-	using ARPGGame.ActorBehaviors.Players;
+	using global::ARPGGame.ActorBehaviors.Players;
 	using OpenTK;
 	using TiltedEngine;
 	using TiltedEngine.WorldObjects;

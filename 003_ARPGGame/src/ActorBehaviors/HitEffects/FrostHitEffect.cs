@@ -1,4 +1,3 @@
-using Drawing = TiltedEngine.Graphics.Drawing;
 
 namespace ARPGGame.ActorBehaviors.HitEffects
 {

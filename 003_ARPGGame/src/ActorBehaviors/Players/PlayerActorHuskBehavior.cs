@@ -28,8 +28,7 @@ namespace ARPGGame.ActorBehaviors.Players
 
         int potionTimer;
         ParticleSpawner potionParticles;
-        WorldEffect currDmgIndicator;
-        int currDmgIndicatorIndex;
+        PlayerDamageIndicator damageIndicator;
         
         int comboActive = 0;
         Sprite comboIndEffect;
@@ -132,6 +131,7 @@ namespace ARPGGame.ActorBehaviors.Players
             base.Initialize(actor, sprites);
             this.actor = actor;
             this.player.Actor = actor;
+            this.damageIndicator = new PlayerDamageIndicator(this.player, actor);
         }
 
         public override void OnDestroy(TiltedEngine.WorldNodeLeaf worldNode)
@@ -162,45 +162,7 @@ namespace ARPGGame.ActorBehaviors.Players
                 return true;
             }
 
-            //Show damage indicator depending on how much health player has left
-            float percentHealth = ((float)this.PlayerInfo.Health / (float)this.PlayerInfo.MaxHealth);
-            // The overlay is shown only between zero and 33% health. At exactly zero the else
-            // branch removes it.
-            if (percentHealth < 0.33f && percentHealth > 0)
-            {
-                if (PlayerActorBehavior.damageIndicators != null)
-                {
-                    // Picks an overlay frame from how far health sits below 33%: with 4 frames and
-                    // 20% health, 4 - (int)(0.606 * 4) - 1 = 4 - 2 - 1 = 1. Lower health gives a
-                    // higher index, up to Length - 1 just above zero health.
-                    int targetIndicatorIndex = PlayerActorBehavior.damageIndicators.Length - (int)((percentHealth / 0.33f) * PlayerActorBehavior.damageIndicators.Length) - 1;
-                    // A new overlay is placed only when the index changes or none exists, so a
-                    // steady health value does not spawn an effect every frame.
-                    if (targetIndicatorIndex != this.currDmgIndicatorIndex || this.currDmgIndicator == null)
-                    {
-                        if (this.currDmgIndicator != null)
-                            this.currDmgIndicator.Stop();
-                        this.currDmgIndicatorIndex = targetIndicatorIndex;
-
-                        this.currDmgIndicator = new WorldEffect(this.actor.Position, PlayerActorBehavior.damageIndicators[this.currDmgIndicatorIndex].Copy(), 21);
-                        EnemyHiveMind.Instance.BaseWorld.Place(actor.Position.X, actor.Position.Y, this.currDmgIndicator);
-                    }
-                }
-            }
-            else if (this.currDmgIndicator != null)
-            {
-                this.currDmgIndicator.Stop();
-                this.currDmgIndicatorIndex = -1;
-                this.currDmgIndicator = null;
-            }
-            if (this.currDmgIndicator != null)
-            {
-                Vector2 playerPos = actor.Position;
-                this.currDmgIndicator.Position = playerPos;
-                // The overlay lifetime is kept topped up to 250 ms each update, so it fades on its
-                // own if updates stop for this actor.
-                this.currDmgIndicator.SetPlaytime(250);
-            }
+            this.damageIndicator.Update();
 
             //Update combo indicators
             if (this.comboActive > 0)
@@ -267,7 +229,7 @@ namespace ARPGGame.ActorBehaviors.Players
             return DoUpdate(ms);
         }
 
-        public void ActivatePotion(ARPGGame.WorldItemBehaviors.PotionType potion)
+        public void ActivatePotion(global::ARPGGame.WorldItemBehaviors.PotionType potion)
         {
             // Rejuvenation has no lasting effect, so it shows neither particles nor a sound.
             if (potion == global::ARPGGame.WorldItemBehaviors.PotionType.Rejuvenation)
@@ -343,7 +305,7 @@ namespace ARPGGame.ActorBehaviors.Players
             }
         }
 
-        public virtual ARPGGame.ActorBehaviors.HitEffects.IHitEffect GetHitEffect(int effectId) { return null; }
+        public virtual global::ARPGGame.ActorBehaviors.HitEffects.IHitEffect GetHitEffect(int effectId) { return null; }
     }
 
     /// <summary>

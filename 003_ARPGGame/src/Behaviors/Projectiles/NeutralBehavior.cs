@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using TiltedEngine.WorldObjects;
 using TiltedEngine.WorldObjects.WorldObjectProducers;
-using TiltedEngine.Data;
 using FarseerPhysics.Dynamics;
 using OpenTK;
 using TiltedEngine;

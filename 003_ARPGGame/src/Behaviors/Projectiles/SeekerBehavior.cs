@@ -1,7 +1,7 @@
 using System;
 using TiltedEngine.WorldObjects;
 using TiltedEngine.WorldObjects.WorldObjectProducers;
-using TiltedEngine.Data;
+using TiltedEngine;
 using FarseerPhysics.Dynamics;
 using OpenTK;
 
@@ -30,7 +30,7 @@ namespace ARPGGame.Behaviors.Projectiles
             // target stays null and the projectile flies straight.
             if(owner is WorldActor)
             {
-                ARPGGame.ActorBehaviors.BaseEnemyBehavior behavior = (owner as WorldActor).Behaviour as ARPGGame.ActorBehaviors.BaseEnemyBehavior;
+                global::ARPGGame.ActorBehaviors.BaseEnemyBehavior behavior = (owner as WorldActor).Behaviour as global::ARPGGame.ActorBehaviors.BaseEnemyBehavior;
                 if (behavior != null)
                     this.target = behavior.Target;
             }

@@ -52,7 +52,7 @@ namespace TiltedEngine.WorldObjects.ScriptNodes
         /// </summary>
         public WorldObjectCollection[] WorldObjectCollections { get; protected set; }
 
-        protected BaseScriptNode(Sprite sprite, Color color, bool allowConnections)
+        protected BaseScriptNode(Sprite sprite, Color color, bool allowConnections = false)
         {
             this.sprite = sprite;
             Color = color;

@@ -33,7 +33,7 @@ namespace TiltedEngine.WorldObjects.ScriptNodes
             this.diameterLastFrame = diameter;
         }
 
-        protected override void OnDestroy(TiltedEngine.WorldObjects.WorldNodeLeaf worldNode)
+        protected override void OnDestroy(TiltedEngine.WorldNodeLeaf worldNode)
         {
             PhysicsSystem.DestroyBody(body);
             base.OnDestroy(worldNode);

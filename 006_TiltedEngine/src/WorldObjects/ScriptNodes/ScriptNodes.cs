@@ -84,7 +84,7 @@ namespace TiltedEngine.WorldObjects.ScriptNodes {
 			return staticVals.Count + " + " + dynamicVals.Count;
 		}
 
-		public WorldObjectScriptNodeParameter(string name, WorldObjectParamValidity clbk, int amount) {
+		public WorldObjectScriptNodeParameter(string name, WorldObjectParamValidity clbk, int amount = int.MaxValue) {
 			this.name = name;
 			this.maxAmount = amount;
 			this.staticVals = new List<WorldObject>();

@@ -1,7 +1,7 @@
 namespace ARPGGame.ActorBehaviors.Players.Ranger
 {
-	using ARPGGame.ActorBehaviors.HitEffects;
-	using ARPGGame.WorldItemBehaviors;
+	using global::ARPGGame.ActorBehaviors.HitEffects;
+	using global::ARPGGame.WorldItemBehaviors;
 	using FarseerPhysics.Dynamics;
 	using OpenTK;
 	using System;

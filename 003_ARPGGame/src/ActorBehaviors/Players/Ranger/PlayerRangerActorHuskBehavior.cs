@@ -7,7 +7,6 @@ using ARPGGame.ActorBehaviors.HitEffects;
 using FarseerPhysics.Dynamics;
 using OpenTK;
 using TiltedEngine;
-using TiltedEngine.ActorBehaviors;
 using TiltedEngine.Audio;
 using TiltedEngine.WorldObjects;
 using TiltedEngine.WorldObjects.WorldObjectProducers;

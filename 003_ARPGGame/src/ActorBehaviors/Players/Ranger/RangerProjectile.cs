@@ -80,7 +80,7 @@ namespace ARPGGame.ActorBehaviors.Players.Ranger
 						}
 					}
 
-					if (Finished is WorldActor || (Finished is WorldItem && ((WorldItem)Finished).Behavior is ARPGGame.WorldItemBehaviors.WorldItemBreakableBehavior))
+					if (Finished is WorldActor || (Finished is WorldItem && ((WorldItem)Finished).Behavior is global::ARPGGame.WorldItemBehaviors.WorldItemBreakableBehavior))
 					{
 						hitSound.Play3D(this.Position);
 						penetration--;

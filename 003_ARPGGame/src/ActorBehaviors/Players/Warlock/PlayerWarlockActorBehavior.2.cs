@@ -8,8 +8,6 @@ using OpenTK;
 using System.Drawing;
 using FarseerPhysics.Dynamics;
 using FarseerPhysics;
-using TiltedEngine.ActorBehaviors.HitEffects;
-using ARPGGame.ActorBehaviors.MonsterAttacks;
 using ARPGGame.ActorBehaviors.HitEffects;
 using TiltedEngine.WorldObjects;
 using TiltedEngine.WorldObjects.WorldObjectProducers;

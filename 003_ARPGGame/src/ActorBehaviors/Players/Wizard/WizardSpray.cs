@@ -22,6 +22,25 @@ namespace ARPGGame.ActorBehaviors.Players.Wizard
             get { return light; }
         }
 
+        /// <summary>
+        /// The spray has no sprite of its own, only its particles show. A real spray burns when the
+        /// wizard has combust; the husks show the burn when UnitDamagedWithHitEffect arrives.
+        /// </summary>
+        public WizardSpray(bool husk, Vector2 pos, Sprite particle, int damage, float range, float speed, WorldActor owner, float collisionSize, Light light)
+            : base(husk, new Sprite[1], new Sprite[1], damage, speed, owner, collisionSize, null, null, light)
+        {
+            this.husk = husk;
+            this.Position = pos;
+            this.startPos = pos;
+            this.particle = particle;
+            this.damage = damage;
+            this.range = range;
+            this.owner = owner;
+            this.light = light;
+            if (!husk)
+                this.HitEffect = ((PlayerWizardActorBehavior)owner.Behaviour).GetCombustEffect();
+        }
+
         protected override void OnDestroy(WorldNodeLeaf worldNode)
         {
             base.OnDestroy(worldNode);

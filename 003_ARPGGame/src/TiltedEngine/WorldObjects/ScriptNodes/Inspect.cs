@@ -101,7 +101,7 @@ namespace TiltedEngine.WorldObjects.ScriptNodes
                     String message = (string)Parameters[1].Value + ": " + DataMessage(data);
 
                     Console.WriteLine(message);
-                    ARPGGame.GUI.ChatWidget.AddInspectLine(message);
+                    global::ARPGGame.GUI.ChatWidget.AddInspectLine(message);
                 }
             }
             return base.Update(ms, worldNode);
