@@ -147,12 +147,8 @@ namespace ARPGGame
 								ss.Map = sr.ReadLine();
 								ss.Ping = -1;
 								slots.Add(ss);
-								
-								// This call is inside the loop, so it runs once per parsed game
-								// with the growing list, and directly on the response thread
-								// rather than through the queue.
-								onFetchedGames(slots);
 							}
+							responses.Enqueue(() => onFetchedGames(slots));
 						}
 					}
 				}

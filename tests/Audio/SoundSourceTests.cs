@@ -12,7 +12,7 @@ namespace Tests.Audio
 	public class SoundSourceTests
 	{
 		const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
-		static readonly string ogg = Path.Combine(Path.GetDirectoryName(typeof(SoundSourceTests).Assembly.Location), "Audio", "data", "tone.ogg");
+		static readonly string ogg = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Audio", "data", "tone.ogg");
 
 		static SoundSourceTests()
 		{

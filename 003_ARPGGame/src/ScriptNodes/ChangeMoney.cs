@@ -14,7 +14,7 @@ namespace ARPGGame.ScriptNodes
         public ChangeMoney(Sprite icon, Color color, int mod, float value)
             : base(icon, color, true)
         {
-            Parameters = new[] { new MultiChoiceScriptNodeParameter("Change", modifiers[mod], modifiers),
+            Parameters = new IScriptNodeParameter[] { new MultiChoiceScriptNodeParameter("Change", modifiers[mod], modifiers),
                                  new FloatScriptNodeParameter("Value", value, -100000, 100000)
             };
         }
