@@ -125,7 +125,7 @@ namespace ARPGGame
                 typeof(SystemHandler), typeof(PlayerHandler), typeof(UnitHandler), typeof(WorldHandler));
 
             tweakData = new DifficultyTweakData(resources.Context.LoadXML("tweak/difficulty.xml", log));
-            modList = new ModificationList(Path.Combine(assetPath, "..", "campaigns"));
+            modList = new ModificationList(Path.GetFullPath(Path.Combine(assetPath, "..", "campaigns")));
 
             if (start != null)
             {
@@ -636,6 +636,7 @@ namespace ARPGGame
                 }
             }
             cam.Update(ms);
+            if (Players != null && (time / 16) % 60 == 0) Console.WriteLine("DBG menus=" + menus.Count + " paused=" + paused + " freeze=" + FreezeControls + " pos=" + (Players[0].Actor == null ? "none" : Players[0].Actor.Position.ToString()) + " dir=" + Controls.PlayerControls[0].Direction + " ms=" + ms);
         }
 
         /// <summary>

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using OpenTK;
 using OpenTK.Input;
 
@@ -32,7 +33,7 @@ namespace ARPGGame
         private GameWindow window;
         private List<char> typed = new List<char>();
         private HashSet<Key> keysDown = new HashSet<Key>();
-        private bool mouseBtnLastFrame;
+        private bool mouseClicked;
         private int wheelLastFrame;
         private Vector2 dirLastFrame;
 
@@ -46,15 +47,19 @@ namespace ARPGGame
                 if (e.Key == Key.BackSpace)
                     typed.Add((char)0);
             };
+            // Downs are caught as events, so a click shorter than a frame still counts.
+            window.Mouse.ButtonDown += (s, e) => mouseClicked |= e.Button == MouseButton.Left;
             Refresh();
         }
 
         /// <summary>
-        /// Builds the player controls from the window's bindings; gamepads are handed out in
-        /// order to the players bound to one, and a player without a pad gets none.
+        /// Builds the player controls from the window's bindings; the connected gamepads (OpenTK
+        /// lists empty slots too) are handed out in order to the players bound to one, and a
+        /// player without a pad gets none.
         /// </summary>
         public void Refresh()
         {
+            List<JoystickDevice> pads = window.Joysticks.Where(j => j.Axis.Count >= 2).ToList();
             int pad = 0;
             for (int i = 0; i < PlayerControls.Length; i++)
             {
@@ -63,7 +68,7 @@ namespace ARPGGame
                     PlayerControls[i] = new PlayerKeyboardControls(keyboard, window.Keyboard);
                 else
                     PlayerControls[i] = new PlayerJoystickControls((PlayerJoystickControlBinding)ARPGGame.Instance.ControlBindings[i],
-                        pad < window.Joysticks.Count ? window.Joysticks[pad++] : null);
+                        pad < pads.Count ? pads[pad++] : null);
             }
         }
 
@@ -86,7 +91,7 @@ namespace ARPGGame
 
             MousePos = new Point(window.Mouse.X, window.Mouse.Y);
             MouseBtn = active && window.Mouse[MouseButton.Left];
-            MouseBtnPress = MouseBtn && !mouseBtnLastFrame;
+            MouseBtnPress = active && mouseClicked;
             MouseWheelDelta = active ? window.Mouse.Wheel - wheelLastFrame : 0;
 
             BackPress = active && (keysDown.Contains(Key.Escape) || playerBack);
@@ -105,7 +110,7 @@ namespace ARPGGame
             typed.Clear();
             keysDown.Clear();
 
-            mouseBtnLastFrame = MouseBtn;
+            mouseClicked = false;
             wheelLastFrame = window.Mouse.Wheel;
             dirLastFrame = dir;
         }

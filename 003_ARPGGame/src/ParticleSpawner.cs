@@ -47,6 +47,9 @@ namespace ARPGGame
             this.direction.Normalize();
             this.direction.X *= speed;
             this.direction.Y *= speed;
+            // Normalizing a zero direction gives NaN; such spawners only scatter.
+            if (float.IsNaN(this.direction.X) || float.IsNaN(this.direction.Y))
+                this.direction = Vector2.Zero;
 
             size = new RectangleF(0, 0, 1, 1);
             size = WorldDoodad.SetBounds(size, size, null, light);

@@ -72,7 +72,7 @@ namespace ARPGLevelPacker
 			// to the folder.
 			string OutPath = args[0] + ".hbm";
 
-			ResourceContext = new ResourceContext(Path.Combine(Directory.GetCurrentDirectory(), InPath));
+			ResourceContext = new ResourceContext(Path.GetFullPath(InPath));
 
 			// Load resources.xml if present.
 			string resFile = Path.Combine(InPath, "resources.xml");
@@ -193,8 +193,8 @@ namespace ARPGLevelPacker
 					buffer = new byte[mem.Length];
 					mem.Read(buffer, 0, buffer.Length);
 
-					OutFiles.Add(newResource + ".bin", buffer);
-					IgnoreFiles.Add(newResource);
+					OutFiles.Add(f + ".bin", buffer);
+					IgnoreFiles.Add(f);
 				}
 			}
 		}
@@ -226,8 +226,7 @@ namespace ARPGLevelPacker
 					// makes Add throw, which the catch below swallows, so the remaining hints are
 					// silently dropped while those already added stay in effect.
 					AliasFiles.Add(to, from);
-					// The "from" file is ignored under its own name so it is not also copied by
-					// the walk, which would make OutFiles.Add throw on a duplicate key.
+					// The "from" file is packed only under the "to" name, not under its own.
 					IgnoreFiles.Add(from);
 				}
 			}
@@ -275,9 +274,7 @@ namespace ARPGLevelPacker
 					{
 						byte[] buffer = new byte[fs.Length];
 						fs.Read(buffer, 0, buffer.Length);
-						// A name already present, such as two files aliased to the same resource,
-						// makes Add throw and aborts packing.
-						OutFiles.Add(newResource, buffer);
+						OutFiles.Add(resName, buffer);
 					}
 				}
 			}

@@ -136,9 +136,10 @@ namespace TiltedEditor
 			timer.Start();
 			Stopwatch fpsTimer = Stopwatch.StartNew();
 			fpsTimer.Start();
-			// Limits repaints to about one every 8 ms, roughly 125 fps, while the application is
-			// idle. It spins in 1 ms sleeps rather than returning early.
-			Application.Idle += (a, b) =>
+			// Limits repaints to about one every 8 ms, roughly 125 fps. A timer drives them: under
+			// Mono an Idle handler that invalidates starves every other message (input, menus).
+			var repaintTimer = new Timer { Interval = 8, Enabled = true };
+			repaintTimer.Tick += (a, b) =>
 			{
 				while (fpsTimer.ElapsedMilliseconds < 8)
 				{
