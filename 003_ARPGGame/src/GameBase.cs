@@ -148,6 +148,8 @@ namespace ARPGGame
 
         public void SetMenu(MenuType type, params object[] args)
         {
+            // Before the menu is made, since a menu may focus one of its widgets as it loads.
+            GameMenu.ClearKeyboardFocus();
             GameMenu menu = null;
             switch (type)
             {
@@ -163,7 +165,6 @@ namespace ARPGGame
                 case MenuType.USERNAME: menu = new UsernameMenu(this, resources); break;
                 case MenuType.SERVER_LIST: menu = new ServerListMenu(this, resources); break;
             }
-            GameMenu.ClearKeyboardFocus();
             menus.Add(Tuple.Create(type, menu));
         }
 
@@ -280,7 +281,7 @@ namespace ARPGGame
             WorldActor actor = new WorldActor(type.Sprites.ToDictionary(s => s.Key, s => s.Value.Copy()), type.CollisionModel, behaviour, type.Light) { Position = pos };
             if (unitId != -1)
                 actor.NodeId = unitId;
-            world.Place(pos.X, pos.Y, actor, true);
+            world.Place(pos.X, pos.Y, actor, false);
 
             info.LoadingLevel = false;
             if (info.IsLocalPlayer)
@@ -636,7 +637,6 @@ namespace ARPGGame
                 }
             }
             cam.Update(ms);
-            if (Players != null && (time / 16) % 60 == 0) Console.WriteLine("DBG menus=" + menus.Count + " paused=" + paused + " freeze=" + FreezeControls + " pos=" + (Players[0].Actor == null ? "none" : Players[0].Actor.Position.ToString()) + " dir=" + Controls.PlayerControls[0].Direction + " ms=" + ms);
         }
 
         /// <summary>

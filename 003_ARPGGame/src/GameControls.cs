@@ -48,7 +48,7 @@ namespace ARPGGame
                     typed.Add((char)0);
             };
             // Downs are caught as events, so a click shorter than a frame still counts.
-            window.Mouse.ButtonDown += (s, e) => mouseClicked |= e.Button == MouseButton.Left;
+            window.MouseDown += (s, e) => mouseClicked |= e.Button == MouseButton.Left;
             Refresh();
         }
 

@@ -37,6 +37,7 @@ namespace TiltedEditor
 			Controls.Add(buttons);
 			AcceptButton = ok;
 			CancelButton = cancel;
+			ActiveControl = filter;
 
 			list.Items.AddRange(all.ToArray());
 			filter.TextChanged += (s, e) =>

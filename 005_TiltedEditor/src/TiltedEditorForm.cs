@@ -320,10 +320,10 @@ namespace TiltedEditor
 				this.newToolStripMenuItem_Click(sender, e);
 				// The first folder of the path relative to the executable's directory is the mod
 				// name. Example: "foo\maps\a.xml" gives "foo". A file directly in that directory
-				// has no separator, so no mod is set.
+				// has no separator, and a file outside it (a "..\" path) is no mod either.
 				var relativePath = ResourceContext.RelativePath(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), ofd.FileName);
 				int slashPos = relativePath.IndexOf(Path.DirectorySeparatorChar);
-				if (slashPos > 0)
+				if (slashPos > 0 && !relativePath.StartsWith(".."))
 					this.SetMod(relativePath.Substring(0, slashPos));
 				else
 					this.SetMod(null);
@@ -729,7 +729,8 @@ namespace TiltedEditor
 		{
 			// An image on the clipboard takes priority over text. The image branch builds doodads
 			// from the picture instead of parsing XML.
-			if (Clipboard.ContainsImage())
+			// Mono 6.8 reports an image from another program but cannot fetch it (GetImage gives null).
+			if (Clipboard.ContainsImage() && Clipboard.GetImage() != null)
 			{
 				var doods = (DoodadsEditorLayer)null;
 				foreach (var layer in this.Layers)

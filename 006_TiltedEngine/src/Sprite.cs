@@ -25,8 +25,8 @@ namespace TiltedEngine
         public int Time { get; private set; }
         public int Length { get { return frames.TotalTime; } }
         public int FrameCount { get { return frames.NumFrames; } }
-        public Rectangle Frame { get { return frames.Get(frameIndex).Item3; } }
-        public Point Origin { get { return frames.Get(frameIndex).Item2; } }
+        public Rectangle Frame { get { return frames.Get(Math.Max(frameIndex, 0)).Item3; } }
+        public Point Origin { get { return frames.Get(Math.Max(frameIndex, 0)).Item2; } }
 
         public Tuple<int, Point, Rectangle> this[int index] { get { return frames.Get(index); } }
 
@@ -62,10 +62,13 @@ namespace TiltedEngine
             return old != frameIndex;
         }
 
+        /// <summary>
+        /// Leaves no frame shown yet, so the next Update reports the first frame as a change.
+        /// </summary>
         public void Reset()
         {
             Time = 0;
-            frameIndex = 0;
+            frameIndex = -1;
             if (Glow != null)
             {
                 Glow.Reset();

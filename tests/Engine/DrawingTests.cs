@@ -16,6 +16,7 @@ namespace Tests.Engine
                 Tuple.Create(100, new Point(1, 1), new Rectangle(0, 0, 8, 8)),
                 Tuple.Create(50, new Point(2, 2), new Rectangle(8, 0, 8, 8))));
             var copy = sprite.Copy();
+            Assert.True(sprite.Update(0));
             Assert.False(sprite.Update(100));
             Assert.True(sprite.Update(1));
             Assert.Equal(new Rectangle(8, 0, 8, 8), sprite.Frame);

@@ -58,6 +58,7 @@ namespace Tests.Engine
         [Fact]
         public void SavedWorldLoadsBackWithItsDelayedScript()
         {
+            EnemyHiveMind.InEditor = false; // the editor tests set it
             new PhysicsSystem(null);
             new EventSystem(new[] { "start" });
             var cam = new Camera(320, 240, 16, null);

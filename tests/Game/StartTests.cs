@@ -7,7 +7,7 @@ using ARPGGame.Menus;
 using OpenTK;
 using OpenTK.Input;
 using Xunit;
-using Game = ARPGGame.ARPGGame;
+using Window = ARPGGame.ARPGGame;
 
 namespace Tests.Game
 {
@@ -28,17 +28,16 @@ namespace Tests.Game
     /// These open the game window (they need a display) and start the game on the shipped assets,
     /// in a folder of their own: config.xml lands one level above it and saves/ inside it.
     /// </summary>
-    [Collection("PhysicsSystem")]
     public class StartTests
     {
         static readonly string Assets = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(StartTests).Assembly.Location), "..", "..", "assets"));
 
-        static Game Open()
+        static Window Open()
         {
             string dir = Path.Combine(Path.GetTempPath(), "game-" + Guid.NewGuid().ToString("N"), "bin");
             Directory.CreateDirectory(dir);
             Directory.SetCurrentDirectory(dir);
-            Game window = new Game(Assets, null);
+            Window window = new Window(Assets, null);
             window.game = new GameBase(window, Assets, null);
             return window;
         }
@@ -66,71 +65,80 @@ namespace Tests.Game
         [Fact]
         public void OptionsAreSavedAndReadBack()
         {
-            using (Game window = Open())
+            WindowDomain.Run(() =>
             {
-                window.Username = "Tester";
-                window.HideCursor = true;
-                window.game.WorldDrawer.MinimapOpacity = 0.25f;
-                ((PlayerKeyboardControlBinding)window.ControlBindings[0]).SetBinding(ControllerAction.Potion, Key.Q);
-                ((PlayerJoystickControlBinding)window.ControlBindings[1]).SetBinding(ControllerAction.Back, 5);
-                OptionsMenu.SaveOptions();
-            }
-            using (Game window = new Game(Assets, null))
-            {
-                Assert.Equal("Tester", window.Username);
-                Assert.True(window.HideCursor);
-                Assert.Equal(0.25f, window.GetOption("Game/MinimapOpacity", 1f));
-                Assert.Equal(Key.Q, ((PlayerKeyboardControlBinding)window.ControlBindings[0]).ActionToKey(ControllerAction.Potion));
-                Assert.Equal(5, ((PlayerJoystickControlBinding)window.ControlBindings[1]).ActionToButton(ControllerAction.Back));
-            }
+                using (Window window = Open())
+                {
+                    window.Username = "Tester";
+                    window.HideCursor = true;
+                    window.game.WorldDrawer.MinimapOpacity = 0.25f;
+                    ((PlayerKeyboardControlBinding)window.ControlBindings[0]).SetBinding(ControllerAction.Potion, Key.Q);
+                    ((PlayerJoystickControlBinding)window.ControlBindings[1]).SetBinding(ControllerAction.Back, 5);
+                    OptionsMenu.SaveOptions();
+                }
+                using (Window window = new Window(Assets, null))
+                {
+                    Assert.Equal("Tester", window.Username);
+                    Assert.True(window.HideCursor);
+                    Assert.Equal(0.25f, window.GetOption("Game/MinimapOpacity", 1f));
+                    Assert.Equal(Key.Q, ((PlayerKeyboardControlBinding)window.ControlBindings[0]).ActionToKey(ControllerAction.Potion));
+                    Assert.Equal(5, ((PlayerJoystickControlBinding)window.ControlBindings[1]).ActionToButton(ControllerAction.Back));
+                }
+            });
         }
 
         [Fact]
         public void LevelStateIsKeptOnReturn()
         {
-            using (Game window = Open())
+            WindowDomain.Run(() =>
             {
-                GameBase game = window.game;
-                Play(game);
-                string first = game.lvlList.LevelID;
-                game.mapObs.ShowAll();
-                game.ChangeLevel(game.lvlList.Levels.Keys.First(id => id != first));
-                Frames(game);
-                Assert.NotEqual(first, game.lvlList.LevelID);
-                Assert.Contains(false, game.mapObs.worldGrid.Cast<bool>());
+                using (Window window = Open())
+                {
+                    GameBase game = window.game;
+                    Play(game);
+                    string first = game.lvlList.LevelID;
+                    game.mapObs.ShowAll();
+                    game.ChangeLevel(game.lvlList.Levels.Keys.First(id => id != first));
+                    Frames(game);
+                    Assert.NotEqual(first, game.lvlList.LevelID);
+                    Assert.Contains(false, game.mapObs.worldGrid.Cast<bool>());
 
-                game.ChangeLevel(first);
-                Frames(game);
-                Assert.Equal(first, game.lvlList.LevelID);
-                Assert.DoesNotContain(false, game.mapObs.worldGrid.Cast<bool>());
-                Assert.NotNull(game.Players[0].Actor);
-            }
+                    game.ChangeLevel(first);
+                    Frames(game);
+                    Assert.Equal(first, game.lvlList.LevelID);
+                    Assert.DoesNotContain(false, game.mapObs.worldGrid.Cast<bool>());
+                    Assert.NotNull(game.Players[0].Actor);
+                }
+            });
         }
 
         [Fact]
         public void SaveThenLoadRestoresMoneyLivesAndLevel()
         {
-            using (Game window = Open())
+            WindowDomain.Run(() =>
             {
-                GameBase game = window.game;
-                PlayerInfo player = Play(game);
-                string first = game.lvlList.LevelID;
-                player.Money = 123;
-                game.SaveGame("test");
+                using (Window window = Open())
+                {
+                    GameBase game = window.game;
+                    PlayerInfo player = Play(game);
+                    string first = game.lvlList.LevelID;
+                    player.Money = 123;
+                    game.SaveGame("test");
 
-                player.Money = 0;
-                player.Lives = 0;
-                game.ChangeLevel(game.lvlList.Levels.Keys.First(id => id != first));
-                Frames(game);
-                game.LoadGame("test");
-                Frames(game);
+                    player.Money = 0;
+                    player.Lives = 0;
+                    game.ChangeLevel(game.lvlList.Levels.Keys.First(id => id != first));
+                    Frames(game);
+                    game.LoadGame("test");
+                    Frames(game);
 
-                Assert.Equal(123, game.Players[0].Money);
-                Assert.Equal(2, game.Players[0].Lives);
-                Assert.Equal(first, game.lvlList.LevelID);
-                Assert.Equal(Difficulty.EASY, game.tweakData.Difficulty);
-                Assert.NotNull(game.Players[0].Actor);
-            }
+                    Assert.Equal(123, game.Players[0].Money);
+                    Assert.Equal(2, game.Players[0].Lives);
+                    Assert.Equal(first, game.lvlList.LevelID);
+                    Assert.Equal(Difficulty.EASY, game.tweakData.Difficulty);
+                    Assert.NotNull(game.Players[0].Actor);
+                }
+            });
         }
     }
 }

@@ -327,6 +327,8 @@ namespace ARPGGame.Menus
                 slots[peerId] = null;
                 RefreshSlots();
                 reportLobbyTimer = 1000;
+                if (Network.IsServer)
+                    Network.SendToAll("ClientDisconnected", peerId);
             }
         }
         

@@ -81,7 +81,11 @@ namespace ARPGGame.Networking
 
         public static void ClientDisconnected(int peerId, int plrPeerId)
         {
-            GameBase.Instance.ClientDisconnected(plrPeerId, null);
+            var menu = GetLobby();
+            if (menu != null)
+                menu.OnDisconnect(plrPeerId, null);
+            else
+                GameBase.Instance.ClientDisconnected(plrPeerId, null);
         }
 
         public static void ChangeClass(int peerId, int classId)

@@ -568,6 +568,8 @@ namespace TiltedEditor.Layers
 
 			ClearSelectedItems();
 
+			// Removal takes effect on the next world update; the snapshot must not hold the items.
+			TiltedEditorForm.Instance.RefreshWorld();
 			TiltedEditorForm.Instance.AddHistory("Deleted " + ActionObjectName);
 		}
 

@@ -1,0 +1,43 @@
+using System;
+using System.IO;
+using ARPGGame;
+using ARPGGame.Menus;
+using Xunit;
+using Window = ARPGGame.ARPGGame;
+
+namespace Tests.Assets
+{
+    /// <summary>
+    /// Opens the game window (it needs a display) on the shipped assets.
+    /// </summary>
+    public class AssetsTests
+    {
+        static readonly string Assets = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(AssetsTests).Assembly.Location), "..", "..", "assets"));
+
+        [Fact]
+        public void EveryFileLoadsAndEveryMenuFindsItsWidgets()
+        {
+            WindowDomain.Run(() =>
+            {
+                string dir = Path.Combine(Path.GetTempPath(), "assets-" + Guid.NewGuid().ToString("N"), "bin");
+                Directory.CreateDirectory(dir);
+                Directory.SetCurrentDirectory(dir);
+                using (Window window = new Window(Assets, null))
+                {
+                    GameBase game = window.game = new GameBase(window, Assets, null);
+                    Assert.Empty(game.resources.GetAllErrors());
+
+                    // A menu looks its widgets up as it opens and throws on one its file lacks.
+                    foreach (MenuType type in new[] { MenuType.OPTIONS, MenuType.ESCAPE, MenuType.LOAD, MenuType.SERVER_LIST, MenuType.LOADING })
+                        game.SetMenu(type);
+                    game.SetMenu(MenuType.MESSAGE, "title", "text");
+                    game.SetMenu(MenuType.LOBBY, true, true, 4);
+                    var player = new PlayerInfo("Tester", new SharedPlayerInfo(), PlayerClass.WIZARD, 0, new PlayerTweakData(PlayerClass.WIZARD), 0, 0, true);
+                    player.Money = 1000;
+                    game.SetMenu(MenuType.SHOP, player, null);
+                    Assert.True(game.GetMenu<ShopMenu>().Document.GetWidget("slot6").Visible);
+                }
+            });
+        }
+    }
+}
