@@ -62,6 +62,8 @@ namespace ARPGGame.ActorBehaviors
             maxRange = obj.Get("max-range").GetFloat();
             dmgRange = obj.Get("dmg-range").GetFloat();
             pulseStates = obj.Get("pulse-states").GetInteger();
+            // The bomb notices players as far as it pulses.
+            lookRange = aggroRange = maxRange;
 
             exploding = -1;
 
