@@ -5,6 +5,7 @@ using System.IO;
 using ARPGGame;
 using ARPGGame.ActorBehaviors;
 using ARPGGame.ActorBehaviors.HitEffects;
+using ARPGGame.Menus;
 using OpenTK;
 using TiltedEngine;
 using TiltedEngine.WorldObjects;
@@ -141,6 +142,36 @@ namespace Tests.Game
                     Assert.False(behaviour.HasHitEffect(1));
                     Assert.False(behaviour.FullHealth);
                     Assert.Equal(Color.White.ToArgb(), enemy.SpriteColor.ToArgb());
+                }
+            });
+        }
+
+        [Fact]
+        public void BossInAFightShowsItsHealthAndFiresEachThresholdOnce()
+        {
+            WindowDomain.Run(() =>
+            {
+                using (Window window = Open())
+                {
+                    PlayerInfo player = Play(window.game);
+                    var boss = (WorldActor)window.game.resources.GetActor("actors/enemies/boss_knight.xml").Produce(player.Actor.Position + new Vector2(2, 0));
+                    EnemyHiveMind.Instance.BaseWorld.Place(boss.Position.X, boss.Position.Y, boss, true);
+                    var fired = new List<string>();
+                    foreach (string e in new[] { "Boss 75%", "Boss 50%", "Boss 25%" })
+                        EventSystem.Instance.Subscibe(e, () => fired.Add(e));
+                    EventSystem.Instance.FireEvent("Activate Boss");
+                    var behaviour = (BaseEnemyBehavior)boss.Behaviour;
+                    for (int i = 0; i < 100 && behaviour.Target == null; i++)
+                        Frames(window.game, 1);
+
+                    for (int i = 0; i < 500 && fired.Count < 2; i++)
+                    {
+                        behaviour.DamagedFromNet(2, Vector2.Zero, null);
+                        Frames(window.game, 1);
+                    }
+                    Frames(window.game, 5);
+                    Assert.Equal(new[] { "Boss 75%", "Boss 50%" }, fired);
+                    Assert.True(window.game.GetMenu<GameHUD>().Document.GetWidget("boss-hp").Visible);
                 }
             });
         }

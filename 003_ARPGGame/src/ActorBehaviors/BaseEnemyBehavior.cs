@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using ARPGGame.ActorBehaviors.HitEffects;
+using ARPGGame.Menus;
 using FarseerPhysics.Dynamics;
 using OpenTK;
 using TiltedEngine;
@@ -34,6 +35,8 @@ namespace ARPGGame.ActorBehaviors
         protected int currPathNode;
         protected bool pathfinding;
         protected int pathfindCooldown;
+        private bool boss;
+        private int bossStage;
 
         private readonly float speed;
         private readonly LootTable loot;
@@ -91,6 +94,7 @@ namespace ARPGGame.ActorBehaviors
             speed = obj.Get("speed").Type == SValueType.Null ? 0f : obj.Get("speed").GetFloat();
             attackSnd = LoadSound(resBank, obj.Get("attack-snd"));
             deathSnd = LoadSound(resBank, obj.Get("death-snd"));
+            boss = obj.Get("boss").Type == SValueType.Boolean && obj.Get("boss").GetBoolean();
             if (obj.Get("loot").Type == SValueType.Array)
                 loot = new LootTable(obj.Get("loot").GetArray(), resBank);
         }
@@ -147,12 +151,29 @@ namespace ARPGGame.ActorBehaviors
             idle = worldActor.MoveDirection.LengthSquared <= 0;
             UpdateTarget(ms);
             if (target != null)
+            {
+                if (boss)
+                    UpdateBoss();
                 return DoUpdate(ms);
+            }
 
             PhysicsSystem.ApplyLinearVelocity(body, 0f, 0f);
             if (Sprite.Update(ms))
                 RefreshSize();
             return false;
+        }
+
+        /// <summary>
+        /// A boss in a fight shows its health on the HUD, and fires the "Boss 75%", "Boss 50%" and
+        /// "Boss 25%" events once each as its health falls past them.
+        /// </summary>
+        private void UpdateBoss()
+        {
+            GameHUD hud = GameBase.Instance.GetMenu<GameHUD>();
+            if (hud != null)
+                hud.SetBossHealth(health);
+            while (bossStage < 3 && health <= 0.75f - 0.25f * bossStage)
+                EventSystem.Instance.FireEvent("Boss " + (75 - 25 * bossStage++) + "%");
         }
 
         /// <summary>

@@ -147,6 +147,8 @@ namespace ARPGGame.ActorBehaviors.Players
             }
 
             damageIndicator.Update();
+            // The console's noclip: walls stop pushing the player, pickups and zones still see him.
+            body.IsSensor = InGameConsole.Instance.GetVar("noclip");
             hitColor = Math.Max(0f, hitColor - ms / 200f);
             idle = worldActor.MoveDirection.LengthSquared <= 0;
             if (Attacking)
@@ -296,7 +298,7 @@ namespace ARPGGame.ActorBehaviors.Players
         public override bool Damaged(WorldObject attacker, int dmg, object hitEffect)
         {
             dmg -= (int)(dmg * dmgReduction);
-            if (dmg <= 0 || player.Dead || (potionTimer > 0 && activePotion == PotionType.Immortality))
+            if (dmg <= 0 || player.Dead || (potionTimer > 0 && activePotion == PotionType.Immortality) || InGameConsole.Instance.GetVar("godmode"))
                 return false;
 
             player.ChangeHealth(-dmg);
