@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using ARPGGame;
 using ARPGGame.Menus;
 using Xunit;
@@ -12,19 +10,14 @@ namespace Tests.Assets
     /// </summary>
     public class AssetsTests
     {
-        static readonly string Assets = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(AssetsTests).Assembly.Location), "..", "..", "assets"));
-
         [Fact]
         public void EveryFileLoadsAndEveryMenuFindsItsWidgets()
         {
             WindowDomain.Run(() =>
             {
-                string dir = Path.Combine(Path.GetTempPath(), "assets-" + Guid.NewGuid().ToString("N"), "bin");
-                Directory.CreateDirectory(dir);
-                Directory.SetCurrentDirectory(dir);
-                using (Window window = new Window(Assets, null))
+                using (Window window = Tests.Game.StartTests.Open())
                 {
-                    GameBase game = window.game = new GameBase(window, Assets, null);
+                    GameBase game = window.game;
                     Assert.Empty(game.resources.GetAllErrors());
 
                     // A menu looks its widgets up as it opens and throws on one its file lacks.

@@ -19,8 +19,6 @@ namespace Tests.Game
     /// </summary>
     public class BehaviorTests
     {
-        static readonly string Assets = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(BehaviorTests).Assembly.Location), "..", "..", "assets"));
-
         // Holds the stick of player 0 in one direction.
         class Stick : IPlayerControls
         {
@@ -42,16 +40,6 @@ namespace Tests.Game
             public bool InfoPress { get { return false; } }
             public int RestrictDirections { get { return 0; } }
             public void Update() { }
-        }
-
-        static Window Open()
-        {
-            string dir = Path.Combine(Path.GetTempPath(), "game-" + Guid.NewGuid().ToString("N"), "bin");
-            Directory.CreateDirectory(dir);
-            Directory.SetCurrentDirectory(dir);
-            Window window = new Window(Assets, null);
-            window.game = new GameBase(window, Assets, null);
-            return window;
         }
 
         // A warlock has no block, dodge or shield, so every hit lands.
@@ -86,7 +74,7 @@ namespace Tests.Game
         {
             WindowDomain.Run(() =>
             {
-                using (Window window = Open())
+                using (Window window = StartTests.Open())
                 {
                     PlayerInfo player = Play(window.game);
                     WorldActor enemy = Enemy(window.game, player.Actor.Position + new Vector2(1.5f, 0));
@@ -104,7 +92,7 @@ namespace Tests.Game
         {
             WindowDomain.Run(() =>
             {
-                using (Window window = Open())
+                using (Window window = StartTests.Open())
                 {
                     PlayerInfo player = Play(window.game);
                     WorldActor hero = player.Actor;
@@ -127,7 +115,7 @@ namespace Tests.Game
         {
             WindowDomain.Run(() =>
             {
-                using (Window window = Open())
+                using (Window window = StartTests.Open())
                 {
                     PlayerInfo player = Play(window.game);
                     WorldActor enemy = Enemy(window.game, player.Actor.Position + new Vector2(0, 3));
@@ -151,7 +139,7 @@ namespace Tests.Game
         {
             WindowDomain.Run(() =>
             {
-                using (Window window = Open())
+                using (Window window = StartTests.Open())
                 {
                     PlayerInfo player = Play(window.game);
                     var boss = (WorldActor)window.game.resources.GetActor("actors/enemies/boss_knight.xml").Produce(player.Actor.Position + new Vector2(2, 0));

@@ -30,9 +30,9 @@ namespace Tests.Game
     /// </summary>
     public class StartTests
     {
-        static readonly string Assets = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(StartTests).Assembly.Location), "..", "..", "assets"));
+        internal static readonly string Assets = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(StartTests).Assembly.Location), "..", "..", "assets"));
 
-        static Window Open()
+        internal static Window Open()
         {
             string dir = Path.Combine(Path.GetTempPath(), "game-" + Guid.NewGuid().ToString("N"), "bin");
             Directory.CreateDirectory(dir);
