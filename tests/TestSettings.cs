@@ -15,7 +15,26 @@ namespace Tests
         public static void Run(CrossAppDomainDelegate test)
         {
             // The domain is not unloaded: the game's threads keep it from unloading.
-            AppDomain.CreateDomain(typeof(WindowDomain).Assembly.ManifestModule.Name, null, AppDomain.CurrentDomain.SetupInformation).DoCallBack(test);
+            AppDomain.CreateDomain(typeof(WindowDomain).Assembly.ManifestModule.Name, null, AppDomain.CurrentDomain.SetupInformation).DoCallBack(new Failure { Test = test }.Run);
+        }
+
+        // xunit's assertion exceptions do not cross domains: a failure comes back as its text.
+        [Serializable]
+        class Failure
+        {
+            public CrossAppDomainDelegate Test;
+
+            public void Run()
+            {
+                try
+                {
+                    Test();
+                }
+                catch (Exception e)
+                {
+                    throw new Exception(e.ToString());
+                }
+            }
         }
     }
 }
