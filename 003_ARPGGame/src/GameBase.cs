@@ -347,10 +347,10 @@ namespace ARPGGame
                 StartLoadingLevel();
             else if (start != null)
             {
-                lvlList.SetStart(start.Level);
+                lvlList.SetStart(Path.GetFullPath(start.Level));
+                ChangeLevel();
                 spawnPos = start.SpawnPos;
                 start = null;
-                ChangeLevel();
             }
             else
                 ChangeLevel(lvlList.StartLevel, 0, null);
@@ -458,14 +458,18 @@ namespace ARPGGame
         /// <summary>
         /// Goes to a level at one of its start points. Without a save, a level played before
         /// comes back as it was left. The level loads on the next update, once the loading
-        /// screen has been drawn.
+        /// screen has been drawn; a wrong id throws at once.
         /// </summary>
         public void ChangeLevel(string id, int startId, SValue save)
         {
+            if (id != null)
+                lvlList.SetLevel(id, startId, world, mapObs);
+            // A checkpoint only counts in its own level.
+            spawnPos = null;
             if (!Network.IsClient)
                 Network.SendToAll("StartLoadingLevel");
             StartLoadingLevel();
-            pendingLoad = () => LoadLevel(id, startId, save);
+            pendingLoad = () => LoadLevel(save);
         }
 
         public void StartLoadingLevel()
@@ -485,10 +489,8 @@ namespace ARPGGame
             EnemyHiveMind.Instance.BaseWorld = world;
         }
 
-        private void LoadLevel(string id, int startId, SValue save)
+        private void LoadLevel(SValue save)
         {
-            if (id != null)
-                lvlList.SetLevel(id, startId, world, mapObs);
             SObject levelSave = save == null ? lvlList.GetLevelSave(lvlList.LevelID) : save.GetObject();
             // The players load what the host loads.
             if (Network.IsServer)
@@ -578,10 +580,10 @@ namespace ARPGGame
             tweakData.SetDifficulty((Difficulty)save.Get("difficulty").GetInteger());
             lvlList = new LevelList(resources.Context, "levels.xml");
             lvlList.Load(null, save.Get("levels"));
-            spawnPos = save.Get("spawn-x").IsNull() ? (Vector2?)null : new Vector2(save.Get("spawn-x").GetFloat(), save.Get("spawn-y").GetFloat());
 
             SetMenu(MenuType.HUD);
             ChangeLevel(save.Get("level").GetString(), save.Get("start-id").GetInteger(), null);
+            spawnPos = save.Get("spawn-x").IsNull() ? (Vector2?)null : new Vector2(save.Get("spawn-x").GetFloat(), save.Get("spawn-y").GetFloat());
         }
 
         #endregion

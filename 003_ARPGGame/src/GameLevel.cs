@@ -92,18 +92,23 @@ namespace ARPGGame
         {
             file = resContext.ResourceNameFromPath(file);
 
-            CurrentLevel = null;
+            LevelEntry level = null;
             foreach (var lvl in Levels)
             {
                 if (lvl.Value.File != file) continue;
 
-                CurrentLevel = lvl.Value;
+                level = lvl.Value;
                 break;
             }
 
-            // If we couldn't find the level, make a temp one
-            if (CurrentLevel == null)
-                CurrentLevel = new LevelEntry("", "", file, 0, "");
+            // If we couldn't find the level, make a temp one; a file that can't be loaded throws
+            // first, and the current level stays.
+            if (level == null)
+            {
+                GetLevelFile(file);
+                level = new LevelEntry("", "", file, 0, "");
+            }
+            CurrentLevel = level;
          
             StartPointId = 0;
         }

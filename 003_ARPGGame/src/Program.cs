@@ -19,6 +19,8 @@ namespace ARPGGame
             Directory.SetCurrentDirectory(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location));
             string assetPath = new DirectoryInfo(Path.Combine(Directory.GetCurrentDirectory(), "..", "assets")).FullName;
 
+            // Disposing the toolkit ends OpenTK's input thread, which would keep the process alive.
+            using (Toolkit.Init())
             using (ARPGGame game = new ARPGGame(assetPath, ParseArgs(args)))
                 game.Run(60, 60);
         }

@@ -113,6 +113,53 @@ namespace Tests.Game
         }
 
         [Fact]
+        public void CheckpointCountsOnlyInItsOwnLevel()
+        {
+            WindowDomain.Run(() =>
+            {
+                using (Window window = Open())
+                {
+                    GameBase game = window.game;
+                    Play(game);
+                    string first = game.lvlList.LevelID;
+                    Vector2 checkpoint = game.Players[0].Actor.Position + new Vector2(3, 0);
+                    game.spawnPos = checkpoint;
+                    game.SaveGame("checkpoint");
+
+                    game.ChangeLevel(game.lvlList.Levels.Keys.First(id => id != first));
+                    Frames(game);
+                    Assert.True((game.Players[0].Actor.Position - game.lvlList.StartPoint.Item1).Length < 0.5f);
+
+                    game.LoadGame("checkpoint");
+                    Frames(game);
+                    Assert.True((game.Players[0].Actor.Position - checkpoint).Length < 0.5f);
+                }
+            });
+        }
+
+        [Fact]
+        public void ConsoleSetlevelWithAWrongNameKeepsTheLevel()
+        {
+            WindowDomain.Run(() =>
+            {
+                using (Window window = Open())
+                {
+                    GameBase game = window.game;
+                    Play(game);
+                    LevelEntry first = game.lvlList.CurrentLevel;
+                    InGameConsole.Instance.ConsumeCommand("setlevel nolevel");
+                    InGameConsole.Instance.ConsumeCommand("setlevel x nolevel");
+                    Frames(game);
+                    Assert.Same(first, game.lvlList.CurrentLevel);
+
+                    InGameConsole.Instance.ConsumeCommand("setlevel x " + game.lvlList.Levels.Keys.First(id => id != first.Id));
+                    Frames(game);
+                    Assert.NotSame(first, game.lvlList.CurrentLevel);
+                }
+            });
+        }
+
+        [Fact]
         public void SaveThenLoadRestoresMoneyLivesAndLevel()
         {
             WindowDomain.Run(() =>
