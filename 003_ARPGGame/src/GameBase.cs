@@ -397,8 +397,9 @@ namespace ARPGGame
             if (info.Actor != null && !info.Actor.IsDisposed)
                 world.Remove(info.Actor);
             ChatWidget.AddSystemLine(LanguageManager.Get("status-disced", "name", info.Name));
-            // Nobody waits for them any more.
-            CheckFinishedLoading();
+            // A load still waiting for players (its loading screen is up) waits for them no more.
+            if (GetMenu<LoadingMenu>() != null)
+                CheckFinishedLoading();
         }
 
         /// <summary>

@@ -50,13 +50,25 @@ namespace Tests.Game
 
         public void Host() => Game.SetMenu(MenuType.LOBBY, true, false, 4);
 
-        public void Join()
+        public void Join(string address = "127.0.0.1")
         {
-            LobbyMenu.iHost = "127.0.0.1";
+            LobbyMenu.iHost = address;
             Game.SetMenu(MenuType.LOBBY, false, false, 4);
         }
 
         public void Update() => Game.Update(16);
+
+        /// <summary>
+        /// Update and draw: a level loads once the loading screen has been drawn.
+        /// </summary>
+        public void Frame()
+        {
+            window.MakeCurrent();
+            Game.Update(16);
+            Game.Draw(16);
+        }
+
+        public bool InLobby => Lobby != null;
 
         /// <summary>
         /// name:ready of each lobby slot, "-" for an empty one.
@@ -87,6 +99,11 @@ namespace Tests.Game
         /// name:local of each player once the game started.
         /// </summary>
         public string Players => Game.Players == null ? null : string.Join(",", Game.Players.Select(p => p.Name + ":" + p.IsLocalPlayer));
+
+        /// <summary>
+        /// The node id of each player's actor, "-" for none, "left" for a player who left.
+        /// </summary>
+        public string Actors => string.Join(",", Game.Players.Select(p => p.Disconnected ? "left" : p.Actor == null ? "-" : p.Actor.NodeId.ToString()));
 
         public void Close() => Game.ResetGame(false);
     }
@@ -172,6 +189,43 @@ namespace Tests.Game
                 wait(() => client.Players != null);
                 Assert.Equal("Hosting:True,Joining:False", host.Players);
                 Assert.Equal("Hosting:False,Joining:True", client.Players);
+            });
+        }
+
+        [Fact]
+        public void PlayerWhoLeavesARunningGameLeavesTheOthersInPlace()
+        {
+            Lobby(0, (host, client, wait) =>
+            {
+                wait(() => client.Slots.StartsWith("Hosting:True,Joining:False"));
+                client.Ready();
+                wait(() => host.Slots.StartsWith("Hosting:True,Joining:True"));
+                host.Start();
+                Wait(() => client.Players != null && !host.Actors.Contains("-"), () => { host.Frame(); client.Frame(); });
+                string hostActor = host.Actors.Split(',')[0];
+                Assert.NotEqual("-", hostActor);
+
+                client.Close();
+                Wait(() => host.Actors.EndsWith("left"), host.Frame);
+                Assert.Equal(hostActor + ",left", host.Actors);
+            });
+        }
+
+        [Fact]
+        public void LobbyThatCannotHostOrJoinShowsWhyAndCloses()
+        {
+            Lobby(0, (host, client, wait) =>
+            {
+                GameInstance other = GameInstance.Create("Other");
+                other.Host();
+                Wait(() => other.Shows("err.h-inuse"), other.Update);
+                Assert.True(other.Shows("err.h-inuse"));
+                Assert.False(other.InLobby);
+
+                other.Join("nohost.invalid");
+                Wait(() => other.Shows("err.j-noaddress"), other.Update);
+                Assert.True(other.Shows("err.j-noaddress"));
+                Assert.False(other.InLobby);
             });
         }
 

@@ -215,6 +215,9 @@ namespace ARPGGame.Menus
             Widget modPnl = Document.GetWidget("pick-modifiers");
             Document.GetWidget("panel").Enabled = !modPnl.Visible;
             base.Update(ms, updateControls);
+            // Menus pause the game and with it the event system, so the lobby runs the delayed
+            // callbacks of its constructor itself; no level, so no script timer, is loaded here.
+            EventSystem.Instance.Update(ms);
 
             if (Network.IsServer)
             {

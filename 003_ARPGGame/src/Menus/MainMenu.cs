@@ -11,14 +11,33 @@ namespace ARPGGame.Menus
     /// </summary>
     public class MainMenu : GameMenu
     {
+        /// <summary>
+        /// Null until the master server is asked, once, when the game opens.
+        /// </summary>
+        private static bool? otherVersion;
+
         public MainMenu(GameBase gameBase, ResourceBank resBank)
             : base(gameBase, resBank)
-        { }
+        {
+            if (otherVersion != null)
+                return;
+            otherVersion = false;
+            MasterServerCommunicator.CheckVersion(v =>
+            {
+                otherVersion = v != ResourceContext.NetVersion;
+                ShowVersion();
+            });
+        }
 
         public override void LoadGUI(GUILoader loader, ResourceBank resBank)
         {
             Document = loader.LoadGUI(resBank.Context.LoadXML("menus/gui/main.xml", new ErrorLogger()), game.Width / MenuScale, game.Height / MenuScale);
-            ((TextWidget)Document.GetWidget("version")).SetText(ResourceContext.Version);
+            ShowVersion();
+        }
+
+        private void ShowVersion()
+        {
+            ((TextWidget)Document.GetWidget("version")).SetText(otherVersion == true ? LanguageManager.Get("mm.otherversion", "version", ResourceContext.Version) : ResourceContext.Version);
         }
 
         /// <summary>
