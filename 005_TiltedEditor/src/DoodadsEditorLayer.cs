@@ -115,15 +115,16 @@ namespace TiltedEditor
             // step is recorded.
             if (!Active || selectedItems.Count<=0)return;
 
-            // The history entry is added before the change so the previous layers can be restored.
-            TiltedEditorForm.Instance.AddHistory("Changed layer of doodad");
-
             // The cast assumes every selected object is a WorldDoodad, which holds while selection
             // goes through CheckIsValidItem.
             foreach (WorldObject v in selectedItems)
             {
                 ((WorldDoodad)v).layer = l;
             }
+
+            // The history entry is added after the change, like every other action's snapshot, so
+            // redo brings the new layers back.
+            TiltedEditorForm.Instance.AddHistory("Changed layer of doodad");
         }
     }
 }

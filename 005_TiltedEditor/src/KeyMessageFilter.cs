@@ -230,7 +230,9 @@ namespace TiltedEditor
                     }
                     else
                     {
-                        capture = false;
+                        // The camera polls W, A, S and D itself; they are kept from the form, where
+                        // Mono takes a plain letter as a menu mnemonic (S would open Show).
+                        capture = key == Keys.W || key == Keys.A || key == Keys.S || key == Keys.D;
                     }
                 }
                 else

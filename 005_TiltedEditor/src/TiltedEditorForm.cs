@@ -85,6 +85,9 @@ namespace TiltedEditor
 			this.filters.Add(this.filterCharacters);
 			this.filters.Add(this.filterItems);
 			this.filters.Add(this.filterScripts);
+			// Mono lays the filter boxes out 0-1 px wide; the minimum gives them their designer width.
+			foreach (var filter in this.filters)
+				filter.TextBox.MinimumSize = new Size(150, 0);
 			// ClearWorld needs the layers, the filters list and WorldManagement.Instance, so it
 			// runs last.
 			this.ClearWorld();

@@ -24,6 +24,7 @@ namespace Tests.Editor
 	public class EditorFixture
 	{
 		public TiltedEditorForm Form;
+		public ListView History;
 
 		public EditorFixture()
 		{
@@ -31,8 +32,8 @@ namespace Tests.Editor
 			Form = new TiltedEditorForm(new TiltedEditorSettings { GameEvents = new string[0] });
 			// The history list reports selection changes (undo and redo work through them) only once
 			// its window exists; the form itself is never shown.
-			var history = (ListView)typeof(TiltedEditorForm).GetField("historyView", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Form);
-			IntPtr handle = history.Handle;
+			History = (ListView)typeof(TiltedEditorForm).GetField("historyView", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Form);
+			IntPtr handle = History.Handle;
 			Form.SetGridSize(1f);
 		}
 	}
@@ -40,11 +41,13 @@ namespace Tests.Editor
 	public class EditorTests : IClassFixture<EditorFixture>
 	{
 		TiltedEditorForm form;
+		ListView history;
 		LightingLayer lights;
 
 		public EditorTests(EditorFixture fixture)
 		{
 			form = fixture.Form;
+			history = fixture.History;
 			lights = form.Layers.OfType<LightingLayer>().Single();
 			form.gameView.world = new WorldNodeLeaf(null, new Point(0, 0));
 		}
@@ -151,6 +154,24 @@ namespace Tests.Editor
 
 			redo.Invoke(form, new object[] { null, null });
 			Assert.Equal(2, Objects().Count);
+		}
+
+		[Fact]
+		public void ChangedLayerOfADoodadIsInItsHistorySnapshot()
+		{
+			var doodads = form.Layers.OfType<DoodadsEditorLayer>().Single();
+			var sprite = new Sprite(null, new SpriteFrames(Tuple.Create(100, new Point(4, 4), new Rectangle(0, 0, 8, 8))), 1 / 8f);
+			WorldObject doodad = new DoodadType("torch", sprite, 10, null, null, null, null, null, null, false, 0, 0, null).Produce(Vector2.Zero);
+			WorldManagement.Instance.AddItem(doodads, doodad);
+			form.RefreshWorld();
+			doodads.Selected();
+			doodads.SelectObjects(new[] { doodad });
+
+			doodads.SetLayer(5);
+
+			// Redo reloads this snapshot, so it must hold the new layer.
+			var snapshot = (SObject)history.Items[0].Tag;
+			Assert.Equal(5, snapshot.Get("doodads").GetObject().Get("doodads").GetArray()[0].GetObject().Get("layer").GetInteger());
 		}
 	}
 }
