@@ -110,13 +110,19 @@ namespace ARPGGame
 		
 		public static void CloseServerListing()
 		{
-			AsyncCallback onDone = (r) => { };
+			AsyncCallback onDone = (r) =>
+			{
+				try {
+					((WebRequest)r.AsyncState).EndGetResponse(r).Close();
+				}
+				catch (Exception) { }
+			};
 			
 			Action go = () =>
 			{
 				try {
 					WebRequest req = WebRequest.Create(masterServer + "remove_game.php");
-					req.BeginGetResponse(onDone, null);
+					req.BeginGetResponse(onDone, req);
 				}
 				catch (WebException) { }
 			};

@@ -146,6 +146,14 @@ namespace Tests.Game
                     Wait(() => games != null, MasterServerCommunicator.Update);
                     ServerSlot game = Assert.Single(games);
                     Assert.Equal(new object[] { "127.0.0.1", "Tester's Game", "Tester", 2, "main" }, new object[] { game.IP, game.Name, game.Host, game.NumPlayers, game.Map });
+
+                    // Closed listings end their requests, so the server is still reached after them.
+                    MasterServerCommunicator.CloseServerListing();
+                    MasterServerCommunicator.CloseServerListing();
+                    games = null;
+                    MasterServerCommunicator.FetchGames(r => games = r.ToList());
+                    Wait(() => games != null, MasterServerCommunicator.Update);
+                    Assert.NotNull(games);
                 }
                 finally
                 {
