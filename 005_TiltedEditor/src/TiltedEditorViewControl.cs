@@ -965,14 +965,14 @@ namespace TiltedEditor
 			float x = pos.X;
 			float y = pos.Y;
 			// A float % keeps the sign of the dividend, so x - x % sz truncates toward zero.
-			// Shifting negative values down by one cell first makes them land on the cell below.
-			// For example, with sz=1 and x=-0.5: x becomes -1.5, and -1.5 - (-0.5) = -1. An exact
-			// negative multiple such as -1 moves down to -2.
-			if (x < 0)
+			// Shifting negative values that are not exact multiples down by one cell first makes
+			// them land on the cell below. For example, with sz=1 and x=-0.5: x becomes -1.5, and
+			// -1.5 - (-0.5) = -1. An exact negative multiple such as -1 stays.
+			if (x < 0 && x % sz != 0)
 			{
 				x -= sz;
 			}
-			if (y < 0)
+			if (y < 0 && y % sz != 0)
 			{
 				y -= sz;
 			}

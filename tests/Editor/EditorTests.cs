@@ -173,5 +173,20 @@ namespace Tests.Editor
 			var snapshot = (SObject)history.Items[0].Tag;
 			Assert.Equal(5, snapshot.Get("doodads").GetObject().Get("doodads").GetArray()[0].GetObject().Get("layer").GetInteger());
 		}
+
+		[Fact]
+		public void DraggedObjectAtANegativeGridLineKeepsItsColumn()
+		{
+			WorldObject light = AddLight(-5, 5);
+			lights.Selected();
+			lights.SelectObjects(new[] { light });
+			// The form makes its key filter as it loads; this one is never shown.
+			form.KeyFilter = new KeyMessageFilter();
+
+			lights.Update(0, null, new MouseEditorState { LeftPress = true, LeftDown = true, WorldPos = new Vector2(-5, 5) }, form.gameView.world);
+			lights.Update(0, null, new MouseEditorState { LeftDown = true, WorldPos = new Vector2(-5, 7) }, form.gameView.world);
+
+			Assert.Equal(new Vector2(-5, 7), light.Position);
+		}
 	}
 }
