@@ -1,5 +1,10 @@
+using System.Linq;
+using System.Reflection;
 using ARPGGame;
 using ARPGGame.Menus;
+using ARPGGame.ScriptNodes;
+using TiltedEngine.Audio;
+using TiltedEngine.WorldObjects.ScriptNodes;
 using Xunit;
 using Window = ARPGGame.ARPGGame;
 
@@ -29,6 +34,26 @@ namespace Tests.Assets
                     player.Money = 1000;
                     game.SetMenu(MenuType.SHOP, player, null);
                     Assert.True(game.GetMenu<ShopMenu>().Document.GetWidget("slot6").Visible);
+                }
+            });
+        }
+
+        [Fact]
+        public void PlayMusicNodePlaysTheShippedMusicUntilStopmusic()
+        {
+            WindowDomain.Run(() =>
+            {
+                using (Window window = Tests.Game.StartTests.Open())
+                {
+                    var res = window.game.resources;
+                    var node = (PlayMusic)new ARPGScriptNodeTypeCollection(null, res).GetType("PlayMusic").DoProduceWithParams(res.GetAllMusicNames().Single(), null);
+                    node.Initialize(null);
+                    node.OnExecute();
+                    FieldInfo current = typeof(SoundEngine).GetField("currMusic", BindingFlags.NonPublic | BindingFlags.Static);
+                    Assert.True(((MusicInstance)current.GetValue(null)).Playing);
+
+                    InGameConsole.Instance.ConsumeCommand("stopmusic");
+                    Assert.Null(current.GetValue(null));
                 }
             });
         }
