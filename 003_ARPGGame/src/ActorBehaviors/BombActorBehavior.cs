@@ -184,7 +184,7 @@ namespace ARPGGame.ActorBehaviors
 
                 if (wall)
                 {
-                    obj.Hit(actor, (int)(dmg * ((d) / distmax)), null);
+                    obj.Hit(actor, (int)(dmg * (1f - (d) / distmax)), null);
                 }
             }
         }
