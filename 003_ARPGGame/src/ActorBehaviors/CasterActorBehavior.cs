@@ -164,7 +164,7 @@ namespace ARPGGame.ActorBehaviors
                     for (int i = seekingProjectiles.Count - 1; i >= 0; i--)
                     {
                         LichSeekerAttack seek = seekingProjectiles[i];
-                        seek.TTL -= ms;
+                        seek.TTL -= 50;
                         if (seek.TTL <= 0 || seek.Projectile.Finished != null)
                         {
                             // Expired or finished seekers are marked finished by the caster so
