@@ -532,6 +532,12 @@ namespace ARPGGame.ActorBehaviors.Players.Knight
             if (whirlSndI != null)
                 whirlSndI.Stop();
 
+            if (healing)
+                Network.SendToAll("KnightHeal", false);
+            if (pSpawners != null)
+                for (int i = 0; i < pSpawners.Length; i++)
+                    pSpawners[i].Enabled = false;
+
             base.OnDestroy(worldNode);
         }
 
