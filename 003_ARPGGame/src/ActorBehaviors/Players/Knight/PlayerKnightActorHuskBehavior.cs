@@ -191,6 +191,7 @@ namespace ARPGGame.ActorBehaviors.Players.Knight
                 healSndI.Stop();
             if (whirlSndI != null)
                 whirlSndI.Stop();
+            for (int i = 0; i < pSpawners.Length; i++) pSpawners[i].Enabled = false;
 
             base.OnDestroy(worldNode);
         }
@@ -232,6 +233,8 @@ namespace ARPGGame.ActorBehaviors.Players.Knight
         public void NetWhirlwind()
         {
             this.whirlTimer = this.whirlDur;
+            if (this.whirlSndI != null)
+                this.whirlSndI.Stop();
             this.whirlSndI = this.whirlSnd.Play3D(actor.Position, true);
         }
     }
