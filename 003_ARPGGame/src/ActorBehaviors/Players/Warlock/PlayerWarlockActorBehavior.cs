@@ -229,7 +229,7 @@ namespace ARPGGame.ActorBehaviors.Players.Warlock
                     this.Sprite.Reset();
 
                     EnemyHiveMind.Instance.BaseWorld.Place(actor.Position.X, actor.Position.Y,
-                        new WarlockLightningStorm(actor.Position, actor, this.lightningParticle, this.stormDur, this.stormDmg),
+                        new WarlockLightningStorm(actor.Position, actor, this.lightningParticle, this.stormDur, (int)(this.stormDmg * damageMul)),
                         false);
 
                     Network.SendToAll("WarlockStorm");
