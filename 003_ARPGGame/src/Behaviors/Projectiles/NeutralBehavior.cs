@@ -54,8 +54,6 @@ namespace ARPGGame.Behaviors.Projectiles
 
         public virtual bool Update(int ms, WorldProjectile projectile, Body body)
         {
-            this.ttl -= ms;
-
             if(this.range.HasValue)
             {
                 // The first update has no previous position, so distance starts counting from the
