@@ -539,9 +539,10 @@ namespace ARPGGame.Menus
 
                 CheckboxWidget ready = Document.GetWidget("ready").Children[0] as CheckboxWidget;
                 ready.Checked = false;
-                // This assumes myPeerId is a filled slot. Before a client's join is accepted it is
-                // still -1.
-                slots[myPeerId].Ready = false;
+                // Only a filled slot for myPeerId is cleared. Before a client's join is accepted
+                // it is still -1.
+                if (IsSlotIndex(myPeerId) && slots[myPeerId] != null)
+                    slots[myPeerId].Ready = false;
                 Network.SendToAll("ChangeReady", false);
                 
                 // Start downloading
