@@ -16,7 +16,7 @@ namespace ARPGGame.Networking
             if (senderName == null && GameBase.Instance != null)
             {
                 var menu = GameBase.Instance.GetMenu<Menus.LobbyMenu>();
-                if (menu.slots != null && peerId >= 0 && peerId < menu.slots.Length)
+                if (menu != null && menu.slots != null && peerId >= 0 && peerId < menu.slots.Length)
                 {
                     var slot = menu.slots[peerId];
                     if (slot != null)
