@@ -91,7 +91,7 @@ namespace ARPGGame
 
         private System.Drawing.Point FindClosestWalkable(Vector2 pos)
         {
-            System.Drawing.Point p = new Point((int)((pos.X - origin.X) / gSz), (int)((pos.Y - origin.Y) / gSz));
+            System.Drawing.Point p = new Point(Math.Max(0, Math.Min(Width - 1, (int)((pos.X - origin.X) / gSz))), Math.Max(0, Math.Min(Height - 1, (int)((pos.Y - origin.Y) / gSz))));
             if (worldGrid[p.X, p.Y] > 1)
                 return p;
             for (int i = 0; i < 3; i++)
@@ -158,6 +158,8 @@ namespace ARPGGame
                         else
                             optimized.Add(l[i]);
                     }
+                    if (optimized.Count == 0 || optimized[optimized.Count - 1] != l[l.Count - 1])
+                        optimized.Add(l[l.Count - 1]);
                     pair.Item2(optimized.ToArray());
                 }
                 else
@@ -283,7 +285,7 @@ namespace ARPGGame
                     if (pt == null)
                         return null;
 
-                    open.Enqueue(costG, pt);
+                    open.Enqueue(costG + pt.CostH * 10, pt);
 
                     closed[p.X, p.Y] = true;
                 }

@@ -1,3 +1,5 @@
+using System.Linq;
+using ARPGGame;
 using OpenTK;
 using TiltedEngine;
 using TiltedEngine.WorldObjects;
@@ -24,6 +26,13 @@ namespace Tests.Physics
                 Taken += dmg;
                 return base.Damaged(attacker, dmg, hitEffect);
             }
+        }
+
+        class Pillar : PassiveActorBehaviour
+        {
+            public Pillar() : base(100) { }
+
+            public override bool IsWalkable { get { return false; } }
         }
 
         void Run(int frames)
@@ -102,6 +111,34 @@ namespace Tests.Physics
             Assert.Same(near.PhysicsBody, hit.HitBody);
             Assert.Equal(2.5f, hit.HitPosition.X, 3);
             Assert.Equal(-Vector2.UnitX, hit.HitNormal);
+        }
+
+        [Fact]
+        public void PathfinderLeadsAroundAWallToATargetPastTheGrid()
+        {
+            WorldNode world = new WorldNodeLeaf(null, new System.Drawing.Point(0, 0));
+            world.Place(-40, -40, Wall(-40), false);
+            world.Place(40, 40, Wall(40), false);
+            var collision = new CollisionModel(true, true, false, 0f, 1f);
+            collision.AddPolygon(new[] { new Vector2(-0.5f, -5), new Vector2(0.5f, -5), new Vector2(0.5f, 5), new Vector2(-0.5f, 5) });
+            new WorldActor(null, collision, new Pillar(), null).Position = new Vector2(3, 0);
+            while (world.Parent != null)
+                world = world.Parent;
+            var pathfinder = new Pathfinder(world);
+            // Every cell is walkable but those of the wall at x 2.5 to 3.5, y -5 to 5.
+            for (int x = 0; x < pathfinder.worldGrid.GetLength(0); x++)
+                for (int y = 0; y < pathfinder.worldGrid.GetLength(1); y++)
+                    pathfinder.worldGrid[x, y] = (char)2;
+            for (int y = -5; y < 5; y++)
+                pathfinder.worldGrid[2 - (int)pathfinder.origin.X, y - (int)pathfinder.origin.Y] = pathfinder.worldGrid[3 - (int)pathfinder.origin.X, y - (int)pathfinder.origin.Y] = (char)0;
+
+            Vector2[] path = null;
+            var to = new Vector2(500, 0);
+            pathfinder.QueuePathfind(Vector2.Zero, to, found => path = found);
+            pathfinder.BeginPathfindStep();
+            pathfinder.FinishPathfindStep();
+            Assert.NotNull(path);
+            Assert.Equal(to, path.Last());
         }
     }
 }
