@@ -130,7 +130,7 @@ namespace ARPGLevelPacker
 
 			byte[] buffer;
 
-			using (FileStream infoFile = new FileStream(Path.Combine(path, "info.xml"), FileMode.Open))
+			using (FileStream infoFile = new FileStream(Path.Combine(path, "info.xml"), FileMode.Open, FileAccess.Read))
 			using (MemoryStream stream = new MemoryStream())
 			using (BinaryWriter bw = new BinaryWriter(stream))
 			{
@@ -147,7 +147,7 @@ namespace ARPGLevelPacker
 				// Copy over icon if it exists.
 				try
 				{
-					using (FileStream iconFile = new FileStream(Path.Combine(path, "icon.png"), FileMode.Open))
+					using (FileStream iconFile = new FileStream(Path.Combine(path, "icon.png"), FileMode.Open, FileAccess.Read))
 					{
 						buffer = new byte[iconFile.Length];
 						iconFile.Read(buffer, 0, buffer.Length);
@@ -223,15 +223,16 @@ namespace ARPGLevelPacker
 					string to = node.Attribute("to").Value.Replace('\\', '/');
 					string from = node.Attribute("from").Value.Replace('\\', '/');
 					// The key is the "to" name and the value the "from" name. A repeated "to"
-					// makes Add throw, which the catch below swallows, so the remaining hints are
-					// silently dropped while those already added stay in effect.
+					// makes Add throw, which the catch below reports before stopping the pack.
 					AliasFiles.Add(to, from);
 					// The "from" file is packed only under the "to" name, not under its own.
 					IgnoreFiles.Add(from);
 				}
 			}
-			catch (Exception)
+			catch (Exception e)
 			{
+				Console.WriteLine("Error loading resource hints from " + resFile + ": " + e.Message);
+				throw;
 			}
 		}
 
@@ -270,7 +271,7 @@ namespace ARPGLevelPacker
 						newResource = resName;
 
 					// Open and copy the file
-					using (FileStream fs = new FileStream(ResourceContext.PathFromResourceName(newResource), FileMode.Open))
+					using (FileStream fs = new FileStream(ResourceContext.PathFromResourceName(newResource), FileMode.Open, FileAccess.Read))
 					{
 						byte[] buffer = new byte[fs.Length];
 						fs.Read(buffer, 0, buffer.Length);
