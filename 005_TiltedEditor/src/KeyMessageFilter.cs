@@ -53,7 +53,7 @@ namespace TiltedEditor
         {
             // For keyboard messages WParam carries the virtual-key code, which maps straight onto
             // Keys; for other messages the value is read but never used.
-            Keys key = (Keys)(int)m.WParam;
+            Keys key = (Keys)unchecked((int)m.WParam.ToInt64());
             // Key-up is recorded before the focus check, so a key released while another control
             // has focus still clears, and no modifier is left stuck as pressed.
             if (m.Msg == WM_KEYUP ||
