@@ -40,6 +40,10 @@ namespace TiltedEditor.Layers
         {
             TiltedEditorForm.Instance.nodeEnabled.CheckedChanged += new EventHandler((object sender, EventArgs e) =>
             {
+                // selectedItems is null only while Update sets this control itself.
+                if (selectedItems == null)
+                    return;
+
                 var en = TiltedEditorForm.Instance.nodeEnabled.Checked;
                 bool changed = false;
 
@@ -648,7 +652,10 @@ namespace TiltedEditor.Layers
             {
                 selNode = (BaseScriptNode)selectedItems[selectedItems.Count - 1];
                 TiltedEditorForm.Instance.nodeEnabled.Enabled = true;
+                var enObjs = selectedItems;
+                selectedItems = null;
                 TiltedEditorForm.Instance.nodeEnabled.Checked = selNode.Enabled;
+                selectedItems = enObjs;
                 TiltedEditorForm.Instance.nodeGroupBox.Text = selNode.Producer.Name;
                 if (selNode.Connections == null || selNode.Connections.Count == 0 || selectedItems.Count > 1)
                 {
