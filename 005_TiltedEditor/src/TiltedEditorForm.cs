@@ -331,7 +331,7 @@ namespace TiltedEditor
 				else
 					this.SetMod(null);
 
-				using (var fstream = File.Open(ofd.FileName, FileMode.Open))
+				using (var fstream = File.Open(ofd.FileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
 				{
 					TextReader tread = new StreamReader(fstream, UTF8Encoding.UTF8);
 					SObject save = SValue.FromXMLFile(tread).GetObject();
@@ -389,7 +389,11 @@ namespace TiltedEditor
 		{
 			var result = MessageBox.Show("Do you want to save before you exit?", "Save?", MessageBoxButtons.YesNoCancel);
 			if (result == DialogResult.Yes)
+			{
 				this.saveToolStripMenuItem_Click(sender, e);
+				if (this.currentFile == "")
+					e.Cancel = true;
+			}
 			else if (result == DialogResult.Cancel)
 				e.Cancel = true;
 		}
