@@ -162,7 +162,7 @@ namespace TiltedEngine.BitmapText {
 		/// Returns the widest line measured by advances. Throws for a character with no glyph.
 		/// </summary>
 		public int GetWidth(string str, int start = 0, int length = -1) {
-			if (length <= 0 || length > str.Length) length = str.Length - start;
+			if (length <= 0 || length > str.Length - start) length = str.Length - start;
 			length += start;
 
 			int x = 0;
