@@ -388,7 +388,7 @@ namespace TiltedEngine.Drawing
             Vector4 c2 = new Vector4(1, 1, 0, 1);
 
             // Vertices are indexed with pCount * 3 because this is the triangle type.
-            for(int a = 0; a < shadow.Positions.Length-2; a++)
+            for(int a = 0; a < shadow.Positions.Length-1; a++)
             {
                 v2_1[pCount * 3] = shadow.Positions[a] + origin;
                 v2_1[pCount * 3 + 1] = shadow.Positions[a] + origin + dir;
@@ -615,11 +615,11 @@ namespace TiltedEngine.Drawing
             foreach (Tuple<Texture2D, GlyphQuad[]> bitmask in s.Data)
             {
                 var t = bitmask.Item1;
-                // The -1 width marks a non-line batch, so a width change never flushes it.
-                ConfigurePipe(PrimitiveType.PositionTexCoordColorQuads, t, -1);
 
                 foreach (GlyphQuad f in bitmask.Item2)
                 {
+                    // The -1 width marks a non-line batch, so a width change never flushes it.
+                    ConfigurePipe(PrimitiveType.PositionTexCoordColorQuads, t, -1);
                     RectangleF r = new RectangleF(pos.X + f.Position.X, pos.Y + f.Position.Y, f.Position.Width, f.Position.Height);
 
                     v2_1[pCount * 4    ] = new Vector2(r.Right , r.Bottom);
@@ -655,10 +655,10 @@ namespace TiltedEngine.Drawing
             foreach (Tuple<Texture2D, GlyphQuad[]> bitmask in text.Data)
             {
                 var tex = bitmask.Item1;
-                ConfigurePipe(PrimitiveType.PositionTexCoordColorQuads, tex, -1);
 
                 foreach (GlyphQuad f in bitmask.Item2)
                 {
+                    ConfigurePipe(PrimitiveType.PositionTexCoordColorQuads, tex, -1);
                     RectangleF r = new RectangleF(pos.X + f.Position.X * scale, pos.Y + f.Position.Y * scale, f.Position.Width * scale, f.Position.Height * scale);
 
                     v2_1[pCount * 4] = new Vector2(r.Right, r.Bottom);
