@@ -301,7 +301,7 @@ namespace TiltedEngine.Drawing
             {
                 Tuple<byte[], bool> data;
                 if (!this.files.TryGetValue(name, out data))
-                    return new FileStream(this.PathFromResourceName(name), FileMode.Open);
+                    return new FileStream(this.PathFromResourceName(name), FileMode.Open, FileAccess.Read);
                 return new MemoryStream(data.Item1);
             }
             catch (Exception e)
