@@ -111,6 +111,14 @@ namespace TiltedEngine.Drawing
 			{
 				return false;
 			}
+			if (bmp == null || tex.bmp == null)
+			{
+				return false;
+			}
+			if (packer != null && packer == tex.packer)
+			{
+				return true;
+			}
 			// Anything larger than the atlas edge cannot fit, so it is refused up front.
 			if (Width > packSz || Height > packSz || tex.Width > packSz || tex.Height > packSz)
 			{
