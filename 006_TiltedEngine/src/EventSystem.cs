@@ -92,11 +92,10 @@ namespace TiltedEngine {
 		}
 
 		public void FireEvent(string eventId) {
-			// The indexer throws for a name not given to the constructor. A callback that
-			// subscribes or unsubscribes during this loop changes the list being enumerated, which
-			// throws.
+			// The indexer throws for a name not given to the constructor. The loop runs over a
+			// copy, so a callback may subscribe or unsubscribe while the event fires.
 			List<Tuple<int, Action>> l = callbacks[eventId];
-			foreach (Tuple<int, Action> f in l) {
+			foreach (Tuple<int, Action> f in l.ToArray()) {
 				f.Item2();
 			}
 		}
