@@ -191,7 +191,7 @@ namespace TiltedEngine.Networking {
 			Network.onDisconnect = onDisconnect;
 		
 			var config = new NetPeerConfiguration(appName);
-			config.Port = port;
+			config.Port = 0;
 			EnableSimulatedLag(config);
 
 			client = new NetClient(config);
@@ -410,9 +410,9 @@ namespace TiltedEngine.Networking {
 				// relayed one as coming from the id in the header.
 				messages[mId].Recieve(inc, meshType == -1 ? (int)inc.SenderConnection.Tag : meshId);
 			} else if (IsServer) {
-				// The host handles a message itself only if it was meant for everyone or addressed
-				// to player 0.
-				if (meshType == 0 || meshType == -1 || (meshType == 1 && meshId == 0)) {
+				// The host handles a message itself only if it was meant for everyone, addressed
+				// to player 0, or sent to all but a player other than 0.
+				if (meshType == 0 || meshType == -1 || (meshType == 1 && meshId == 0) || (meshType == 2 && meshId != 0)) {
 					messages[mId].Recieve(inc, (int)inc.SenderConnection.Tag);
 				}
 			}
