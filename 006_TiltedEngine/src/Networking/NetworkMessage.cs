@@ -180,6 +180,10 @@ namespace TiltedEngine.Networking
                 {
                     ((NetServer)peer).SendToAll(msg, excl, delivery, seqChnl);
                 }
+                else
+                {
+                    ((NetServer)peer).SendToAll(msg, null, delivery, seqChnl);
+                }
             }
             else
             {
