@@ -310,6 +310,7 @@ namespace TiltedEngine
                 return sprite;
             string[] parts = name.Split(':');
             XDocument doc = Context.LoadXML(parts[0], loadErrors);
+            if(doc == null) return null;
             LoadSpritebank(doc.Root, parts[0]);
             return GetSprite(name);
         }
@@ -324,6 +325,7 @@ namespace TiltedEngine
                 return sound;
             string[] parts = name.Split(':');
             XDocument doc = Context.LoadXML(parts[0], loadErrors);
+            if(doc == null) return null;
             LoadSoundbank(doc.Root, parts[0]);
             return GetSound(name);
         }
@@ -595,6 +597,7 @@ namespace TiltedEngine
                         if(from == null || to == null || !sprites.ContainsKey(from.Value) || !sprites.ContainsKey(to.Value))
                         {
                             loadErrors.Add("All doodad transitions must have existing from and to states");
+                            continue;
                         }
                         transitions.Add(new Tuple<string, string>(from.Value, to.Value));
                     }
@@ -610,6 +613,7 @@ namespace TiltedEngine
                     // Polygon points are in pixels of the default sprite and are scaled with its
                     // scale.
                     var pts = LoadPolygon(node, defaultSprite.Scale, out shadow, out coll);
+                    if(pts == null) continue;
                     if(shadow)
                         shadowShapes.Add(new ShadowShape(pts));
                     if(coll)
@@ -796,6 +800,7 @@ namespace TiltedEngine
                         {
                             bool shadow, coll;
                             var c = LoadPolygon(collisionPart, scale, out shadow, out coll);
+                            if(c == null) continue;
                             collision.AddPolygon(c);
                             foreach(var x in c) {
                                 if (x.Y < aoOrigin)
@@ -899,6 +904,7 @@ namespace TiltedEngine
                     // Actor polygons are used only for shadows. Their collision flag is read but
                     // not used.
                     var pts = LoadPolygon(node, scale, out shadow, out collisionPart);
+                    if(pts == null) continue;
                     if(shadow)
                         shadowParts.Add(new ShadowShape(pts));
                 }
@@ -985,6 +991,7 @@ namespace TiltedEngine
                     }
                     bool shadow, coll;
                     var pts = LoadPolygon(node, defaultSprite.Scale, out shadow, out coll);
+                    if(pts == null) continue;
                     if(shadow)
                         shadowShapes.Add(new ShadowShape(pts));
                     if(coll)
