@@ -209,8 +209,8 @@ namespace TiltedEngine
                     // Delete the current object
                     item.Destroyed(this);
                     item.Dispose();
-                    // These removals are applied only at the next UpdateFinalize.
-                    itemsToRemove.Add(item);
+                    // Taken out of Items right away so the next Update does not run it.
+                    Items.Remove(item);
                 }
             }
 
