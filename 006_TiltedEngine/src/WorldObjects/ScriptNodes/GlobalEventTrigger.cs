@@ -37,7 +37,7 @@ namespace TiltedEngine.WorldObjects.ScriptNodes
 
         public override void OnExecute()
         {
-            if (shouldFire) EventSystem.Instance.FireEvent(eventId);
+            if (shouldFire) EventSystem.Instance.FireEvent((string)Parameters[0].Value);
         }
 
         public override SValue SerializeParameters()
