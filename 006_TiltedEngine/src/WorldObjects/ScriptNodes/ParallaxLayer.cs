@@ -227,12 +227,14 @@ namespace TiltedEngine.WorldObjects.ScriptNodes
             if (d == null) return null;
 
             string ss = d.Get("sprite").GetString();
+            Sprite spr = res.GetSprite(ss);
+            if (spr == null) return null;
             var parallax = new OpenTK.Vector2(d.Get("x-parallax").GetFloat(), d.Get("y-parallax").GetFloat());
             var scroll = new OpenTK.Vector2(d.Get("x-scroll").GetFloat(), d.Get("y-scroll").GetFloat());
 
             // Passing 0 as fade-in and then restoring the saved fade fields resumes a fade at the
             // point where it was saved.
-            return new ParallaxLayer(res.GetSprite(ss), ss, d.Get("layer").GetInteger(), 0, parallax, scroll) {
+            return new ParallaxLayer(spr, ss, d.Get("layer").GetInteger(), 0, parallax, scroll) {
                 Time = d.Get("time").GetInteger(),
                 fadeTime = d.Get("fade-time").GetInteger(),
                 maxFadeTime = d.Get("max-fade-time").GetInteger()
@@ -259,6 +261,7 @@ namespace TiltedEngine.WorldObjects.ScriptNodes
 
             maxFadeTime = fadeIn;
             fadeTime = maxFadeTime;
+            if (fadeIn <= 0) Alpha = 1;
         }
 
         /// <summary>
@@ -268,8 +271,7 @@ namespace TiltedEngine.WorldObjects.ScriptNodes
         /// <returns>Whether the parallax layer should be kept; false once it has faded out</returns>
         public bool Update(int ms)
         {
-            // Throws if the sprite is null, which Deserialize can pass on when the name no longer
-            // resolves.
+            // Throws if the sprite is null.
             Sprite.Update(ms);
 
             Time += ms;
