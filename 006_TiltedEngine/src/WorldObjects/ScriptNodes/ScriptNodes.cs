@@ -285,12 +285,13 @@ namespace TiltedEngine.WorldObjects.ScriptNodes {
 
 		/// <summary>
 		/// Follows each node's single "next" link from the given parameter, collecting positions in
-		/// order. A cycle between nodes would never end this loop.
+		/// order. A cycle between nodes ends the path before the first repeated node.
 		/// </summary>
 		public static Vector2[] FetchPath(object node) {
 			var alist = new List<Vector2>();
 			var cur = ((WorldObjectScriptNodeParameter)node).Enumerate().FirstOrDefault();
-			while (cur != null) {
+			var visited = new HashSet<WorldObject>();
+			while (cur != null && visited.Add(cur)) {
 				var c = (PathNode)cur;
 				alist.Add(new Vector2(c.Position.X, c.Position.Y));
 				cur = ((WorldObjectScriptNodeParameter)c.Parameters[0]).Enumerate().FirstOrDefault();
