@@ -119,6 +119,8 @@ namespace TiltedEngine.WorldObjects
                     // same place once it falls back to _pos.
                     if (!value)
                         _pos = body.Position;
+                    else
+                        body.Position = _pos;
                     body.Enabled = value;
                     _physicsEnabled = value;
                 }
@@ -150,6 +152,7 @@ namespace TiltedEngine.WorldObjects
                 // The body must exist before PhysicsEnabled is set, because the setter forces the
                 // flag to false when body is null.
                 this.body = PhysicsSystem.CreateDoodadBody(this, collision);
+                _pos = body.Position;
                 PhysicsEnabled = true;
             }
             else
