@@ -125,8 +125,8 @@ namespace TiltedEngine.WorldObjects
 
         /// <summary>
         /// Returns true only if at least one listener was registered for this event. A callback
-        /// that adds or removes listeners on the same object would modify the list during this
-        /// loop.
+        /// may add or remove listeners on the same object, since the loop runs over a snapshot
+        /// of the list.
         /// </summary>
         protected bool FireEvent(WorldObjectEvent evnt)
         {
@@ -135,7 +135,7 @@ namespace TiltedEngine.WorldObjects
                 return false;
             }
             bool didFire = false;
-            foreach (var tup in eventListeners)
+            foreach (var tup in eventListeners.ToArray())
             {
                 if (tup.Item1 == evnt)
                 {
