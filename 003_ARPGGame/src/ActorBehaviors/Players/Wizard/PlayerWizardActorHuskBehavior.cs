@@ -136,18 +136,18 @@ namespace ARPGGame.ActorBehaviors.Players.Wizard
                     // The row is picked by meteorCount - 3, so meteor-amount must be at least 3
                     // and have a row in meteorPositions. The column counts up from 0 as
                     // meteorCounter counts down.
-                    startPos = this.actor.Position + PlayerWizardActorBehavior.meteorPositions[this.meteorCount -
+                    targetPos = this.actor.Position + PlayerWizardActorBehavior.meteorPositions[this.meteorCount -
                         3][this.meteorCount - this.meteorCounter - 1];
-                    // Meteors spawn at a fixed offset from where they land and fall onto startPos,
+                    // Meteors spawn at a fixed offset from where they land and fall onto targetPos,
                     // where the marker is also placed.
-                    targetPos = startPos + new Vector2(6.0f, -24.0f);
-                    WizardMeteor meteor = new WizardMeteor(0, this.actor, startPos, targetPos,
+                    startPos = targetPos + new Vector2(6.0f, -24.0f);
+                    WizardMeteor meteor = new WizardMeteor(0, this.actor, targetPos, startPos,
                         this.meteorImg, this.meteorParticle, 100, PlayerWizardActorBehavior.meteorLight,
                         PlayerWizardActorBehavior.meteorExplodeLight, this.meteorHitSnd);
-                    EnemyHiveMind.Instance.BaseWorld.Place(startPos.X, startPos.Y, meteor, false);
-                    WizardMeteorMarker marker = new WizardMeteorMarker(startPos, this.fireParticle,
+                    EnemyHiveMind.Instance.BaseWorld.Place(targetPos.X, targetPos.Y, meteor, false);
+                    WizardMeteorMarker marker = new WizardMeteorMarker(targetPos, this.fireParticle,
                         PlayerWizardActorBehavior.meteorMarkLight);
-                    EnemyHiveMind.Instance.BaseWorld.Place(startPos.X, startPos.Y, marker, false);
+                    EnemyHiveMind.Instance.BaseWorld.Place(targetPos.X, targetPos.Y, marker, false);
                 }
             }
             if (this.spraying)
