@@ -16,7 +16,8 @@ namespace TiltedEngine
     public class PhysicsSystem
     {
         /// <summary>
-        /// Scale factor of 0.005 per millisecond, so 200 ms gives 1.0.
+        /// Scale factor of 0.005 from a speed to a velocity in units per millisecond, so a speed of
+        /// 200 gives 1.0.
         /// </summary>
         public const float SpeedMultiplier = 5.0f / 1000.0f;
 

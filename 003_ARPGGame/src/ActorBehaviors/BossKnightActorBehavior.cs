@@ -370,7 +370,7 @@ namespace ARPGGame.ActorBehaviors
                             }
                             else
                             {
-                                velocity *= 0.005f * Speed;
+                                velocity *= PhysicsSystem.SpeedMultiplier * Speed;
                             }
 
                             PhysicsSystem.ApplyLinearVelocity(actor.PhysicsBody, velocity.X, velocity.Y);

@@ -342,7 +342,7 @@ namespace ARPGGame.ActorBehaviors
                             currPathNode++;
                         }
                         else
-                            dir *= 0.005f * this.Speed;
+                            dir *= PhysicsSystem.SpeedMultiplier * this.Speed;
 
                         PhysicsSystem.ApplyLinearVelocity(actor.PhysicsBody, dir.X, dir.Y);
                         moved = true;

@@ -99,7 +99,7 @@ namespace ARPGGame.ActorBehaviors
                         }
                         else
                         {
-                            dir *= (0.005f * Speed);
+                            dir *= (PhysicsSystem.SpeedMultiplier * Speed);
                         }
 
                         PhysicsSystem.ApplyLinearVelocity(this.actor.PhysicsBody, dir.X, dir.Y);

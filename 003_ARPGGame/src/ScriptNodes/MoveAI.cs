@@ -329,7 +329,7 @@ namespace ARPGGame.ScriptNodes
           else
           {
             // For example, Speed 200 gives a velocity of 1 along the direction.
-            dirToGo *= 0.005f * Speed;
+            dirToGo *= PhysicsSystem.SpeedMultiplier * Speed;
           }
 
           PhysicsSystem.ApplyLinearVelocity(this.actor.PhysicsBody, dirToGo.X, dirToGo.Y);

@@ -68,7 +68,7 @@ namespace TiltedEngine.WorldObjects
             this.Damage = damage;
             // The speed argument is scaled by 0.005 before it becomes a velocity magnitude. For
             // example, a speed of 200 gives a velocity length of 1.0.
-            this.Speed = speed * 0.005f;
+            this.Speed = speed * PhysicsSystem.SpeedMultiplier;
             this.ttl = 5000;
             this.hitSnd = hitSound;
             this.light = light;

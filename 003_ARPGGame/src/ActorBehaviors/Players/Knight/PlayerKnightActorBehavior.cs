@@ -323,7 +323,7 @@ namespace ARPGGame.ActorBehaviors.Players.Knight
                 // squared lengths avoid a square root.
                 if ((chargePos.Value - actor.Position).LengthSquared < chargeDist * chargeDist)
                 {
-                    PhysicsSystem.ApplyLinearVelocity(body, lookDir.X * chargeSpeed * 0.005f, lookDir.Y * chargeSpeed * 0.005f);
+                    PhysicsSystem.ApplyLinearVelocity(body, lookDir.X * chargeSpeed * PhysicsSystem.SpeedMultiplier, lookDir.Y * chargeSpeed * PhysicsSystem.SpeedMultiplier);
                     chargeDustCounter -= ms;
                     if (chargeDustCounter <= 0)
                     {
@@ -342,7 +342,7 @@ namespace ARPGGame.ActorBehaviors.Players.Knight
                 if (dir.LengthSquared > 0)
                 {
                     if (!actor.Attacking)
-                        PhysicsSystem.ApplyLinearVelocity(body, speedMul * dir.X * speed * 0.005f, speedMul * dir.Y * speed * 0.005f);
+                        PhysicsSystem.ApplyLinearVelocity(body, speedMul * dir.X * speed * PhysicsSystem.SpeedMultiplier, speedMul * dir.Y * speed * PhysicsSystem.SpeedMultiplier);
                     else
                         PhysicsSystem.ApplyLinearVelocity(body, 0, 0);
 

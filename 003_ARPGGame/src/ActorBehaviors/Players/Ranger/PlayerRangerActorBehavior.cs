@@ -248,7 +248,7 @@ namespace ARPGGame.ActorBehaviors.Players.Ranger
 				{
 					// Movement is zeroed when attacking but the look direction still follows the
 					// stick.
-					PhysicsSystem.ApplyLinearVelocity(body, speedMul * moveDir.X * speed * 0.005f, speedMul * moveDir.Y * speed * 0.005f);
+					PhysicsSystem.ApplyLinearVelocity(body, speedMul * moveDir.X * speed * PhysicsSystem.SpeedMultiplier, speedMul * moveDir.Y * speed * PhysicsSystem.SpeedMultiplier);
 				}
 				else
 				{

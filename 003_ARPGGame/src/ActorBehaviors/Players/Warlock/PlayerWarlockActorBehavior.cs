@@ -242,8 +242,8 @@ namespace ARPGGame.ActorBehaviors.Players.Warlock
             if (dir.LengthSquared > 0)
             {
                 if (!this.actor.Attacking)
-                    PhysicsSystem.ApplyLinearVelocity(body, this.speedMul * dir.X * this.speed * 0.005f,
-                        this.speedMul * dir.Y * this.speed * 0.005f);
+                    PhysicsSystem.ApplyLinearVelocity(body, this.speedMul * dir.X * this.speed * PhysicsSystem.SpeedMultiplier,
+                        this.speedMul * dir.Y * this.speed * PhysicsSystem.SpeedMultiplier);
                 else
                     PhysicsSystem.ApplyLinearVelocity(body, 0, 0);
 

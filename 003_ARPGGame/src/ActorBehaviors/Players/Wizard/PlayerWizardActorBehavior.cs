@@ -318,7 +318,7 @@ namespace ARPGGame.ActorBehaviors.Players.Wizard {
                 // While attacking or spraying, the wizard stands still but still turns toward the
                 // input direction.
                 if (!actor.Attacking && !spraying) {
-                    PhysicsSystem.ApplyLinearVelocity(lpBody, speedMul * vMove.X * speed * 0.005f, speedMul * vMove.Y * speed * 0.005f);
+                    PhysicsSystem.ApplyLinearVelocity(lpBody, speedMul * vMove.X * speed * PhysicsSystem.SpeedMultiplier, speedMul * vMove.Y * speed * PhysicsSystem.SpeedMultiplier);
                 }
                 else {
                     PhysicsSystem.ApplyLinearVelocity(lpBody, 0,  0);
