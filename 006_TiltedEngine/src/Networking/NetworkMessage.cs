@@ -71,9 +71,9 @@ namespace TiltedEngine.Networking
         /// </summary>
         private void FillMessage(NetOutgoingMessage msg, NetIncomingMessage inc)
         {
-            msg.WriteRangedInteger(0, Network.messages.Length + 3, 1);
+            msg.WriteRangedInteger(0, Network.messages.Length + Network.SpecialMessages, 1);
             msg.WriteRangedInteger(0, 4, (int)inc.SenderConnection.Tag);
-            msg.WriteRangedInteger(0, Network.messages.Length + 3, id + 3);
+            msg.WriteRangedInteger(0, Network.messages.Length + Network.SpecialMessages, id + Network.SpecialMessages);
 
             long prePosition = inc.Position;
             for (int i = 0; i < parameters.Length; i++)
@@ -89,7 +89,7 @@ namespace TiltedEngine.Networking
         /// </summary>
         private void FillMessage(NetOutgoingMessage msg, object[] parameters)
         {
-            msg.WriteRangedInteger(0, Network.messages.Length + 3, id + 3);
+            msg.WriteRangedInteger(0, Network.messages.Length + Network.SpecialMessages, id + Network.SpecialMessages);
             for (int i = 0; i < this.parameters.Length; i++)
             {
                 WriteParam(msg, this.parameters[i].Item1, this.parameters[i].Item2, this.parameters[i].Item3, parameters[i]);
@@ -120,7 +120,7 @@ namespace TiltedEngine.Networking
             }
             else
             {
-                msg.WriteRangedInteger(0, Network.messages.Length + 3, 0);
+                msg.WriteRangedInteger(0, Network.messages.Length + Network.SpecialMessages, 0);
                 FillMessage(msg, parameters);
                 ((NetClient)peer).SendMessage(msg, delivery, seqChnl);
             }
@@ -151,7 +151,7 @@ namespace TiltedEngine.Networking
             }
             else
             {
-                msg.WriteRangedInteger(0, Network.messages.Length + 3, 1);
+                msg.WriteRangedInteger(0, Network.messages.Length + Network.SpecialMessages, 1);
                 msg.WriteRangedInteger(0, 4, recipient);
                 FillMessage(msg, parameters);
                 ((NetClient)peer).SendMessage(msg, delivery, seqChnl);
@@ -187,7 +187,7 @@ namespace TiltedEngine.Networking
             }
             else
             {
-                msg.WriteRangedInteger(0, Network.messages.Length + 3, 2);
+                msg.WriteRangedInteger(0, Network.messages.Length + Network.SpecialMessages, 2);
                 msg.WriteRangedInteger(0, 4, exclude);
                 FillMessage(msg, parameters);
                 ((NetClient)peer).SendMessage(msg, delivery, seqChnl);
