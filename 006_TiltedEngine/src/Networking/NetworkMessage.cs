@@ -37,6 +37,10 @@ namespace TiltedEngine.Networking
         /// The Sequence Channel to send the message with.
         /// </summary>
         private int seqChnl;
+        /// <summary>
+        /// The most bytes an svalue or bytes parameter may unpack to.
+        /// </summary>
+        private const int MaxUnpackedSize = 64 * 1024 * 1024;
 
         /// <summary>
         /// Creates a new instance of the message with the given information.
@@ -303,7 +307,7 @@ namespace TiltedEngine.Networking
                         using (GZipStream gzips = new GZipStream(mems, CompressionMode.Decompress))
                         using (MemoryStream mem = new MemoryStream())
                         {
-                            gzips.CopyTo(mem);
+                            Unpack(gzips, mem);
                             mem.Seek(0, SeekOrigin.Begin);
 
                             using (BinaryReader br = new BinaryReader(mem))
@@ -322,7 +326,7 @@ namespace TiltedEngine.Networking
                         using (GZipStream gzips = new GZipStream(mems, CompressionMode.Decompress))
                         using (MemoryStream mem = new MemoryStream())
                         {
-                            gzips.CopyTo(mem);
+                            Unpack(gzips, mem);
                             byte[] fbytes = new byte[mem.Length];
                             mem.Seek(0, SeekOrigin.Begin);
                             mem.Read(fbytes, 0, fbytes.Length);
@@ -416,6 +420,23 @@ namespace TiltedEngine.Networking
                         }
                         break;
                 }
+            }
+        }
+
+        /// <summary>
+        /// Unpacks a compressed parameter, refusing one that grows past MaxUnpackedSize.
+        /// </summary>
+        private static void Unpack(Stream from, MemoryStream to)
+        {
+            byte[] buffer = new byte[81920];
+            int read;
+            while ((read = from.Read(buffer, 0, buffer.Length)) > 0)
+            {
+                if (to.Length + read > MaxUnpackedSize)
+                {
+                    throw new InvalidDataException("Compressed parameter too large.");
+                }
+                to.Write(buffer, 0, read);
             }
         }
 
